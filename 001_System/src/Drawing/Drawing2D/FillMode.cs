@@ -1,0 +1,8 @@
+namespace System.Drawing.Drawing2D
+{
+    public enum FillMode
+    {
+        FillModeAlternate = 0,
+        FillModeWinding = 1
+    }
+}

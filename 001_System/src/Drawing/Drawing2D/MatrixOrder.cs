@@ -1,0 +1,8 @@
+namespace System.Drawing.Drawing2D
+{
+    public enum MatrixOrder
+    {
+        Append = 0,
+        Prepend = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace System.Runtime.InteropServices.ComTypes
+{
+    public struct SIZE
+    {
+        public int cx;
+        public int cy;
+    }
+}

@@ -1,0 +1,8 @@
+namespace System.Windows.Forms
+{
+    public enum FormOrientation
+    {
+        Portrait,
+        Landscape
+    }
+}

@@ -1,0 +1,9 @@
+namespace System.Windows.Forms
+{
+    public enum Resolution
+    {
+        Qvga,
+
+        Vga
+    }
+}

@@ -1,0 +1,8 @@
+namespace SELVEREN.GIS.Devices.Configurations
+{
+    public interface IPersistableConfiguration
+    {
+        void OnPersistData(ISettingStore settingStorage);
+        void OnRefresh(ISettingStore settingStore);
+    }
+}

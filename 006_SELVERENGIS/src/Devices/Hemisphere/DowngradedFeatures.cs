@@ -1,0 +1,9 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public enum DowngradedFeatures
+    {
+        OneHz = 1,
+        TwoHz = 2,
+        FiveHz = 5
+    }
+}

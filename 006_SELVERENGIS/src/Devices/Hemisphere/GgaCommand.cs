@@ -1,0 +1,10 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public class GgaCommand : JascCommand
+    {
+        public GgaCommand()
+            : base(HemisphereNmeaSentences.Gga)
+        {
+        }
+    }
+}

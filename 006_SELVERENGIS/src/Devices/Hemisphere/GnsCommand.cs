@@ -1,0 +1,10 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public class GnsCommand : JascCommand
+    {
+        public GnsCommand()
+            : base(HemisphereNmeaSentences.Gns)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public class GsaCommand : JascCommand
+    {
+        public GsaCommand()
+            : base(HemisphereNmeaSentences.Gsa)
+        {
+        }
+    }
+}

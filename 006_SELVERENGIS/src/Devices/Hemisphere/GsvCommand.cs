@@ -1,0 +1,10 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public class GsvCommand : JascCommand
+    {
+        public GsvCommand()
+            : base(HemisphereNmeaSentences.Gsv)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public class RmcCommand : JascCommand
+    {
+        public RmcCommand()
+            : base(HemisphereNmeaSentences.Rmc)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SELVEREN.GIS.Devices.Hemisphere
+{
+    public class ZdaCommand : JascCommand
+    {
+        public ZdaCommand()
+            : base(HemisphereNmeaSentences.Zda)
+        {
+        }
+    }
+}

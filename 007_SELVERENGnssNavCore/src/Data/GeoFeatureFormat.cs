@@ -1,0 +1,9 @@
+namespace SELVEREN.GnssNav.Core.Data
+{
+    public enum GeoFeatureFormat
+    {
+        Kml,
+        Csv,
+        Kmz
+    }
+}

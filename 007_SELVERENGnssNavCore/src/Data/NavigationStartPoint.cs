@@ -1,0 +1,11 @@
+namespace SELVEREN.GnssNav.Core.Data
+{
+    public enum NavigationStartPoint
+    {
+        Front,
+
+        Back,
+
+        Closest
+    }
+}

@@ -1,0 +1,8 @@
+namespace SELVEREN.GnssNav.Core.Data
+{
+    public enum TrackType
+    {
+        Track,
+        LineString
+    }
+}

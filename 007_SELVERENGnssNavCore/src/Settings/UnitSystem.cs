@@ -1,0 +1,14 @@
+#region
+
+using System.Xml.Serialization;
+
+#endregion
+
+namespace SELVEREN.GnssNav.Core.Settings
+{
+    public enum UnitSystem
+    {
+        Imperial,
+        Metric
+    }
+}
