@@ -108,7 +108,8 @@ namespace SELVEREN.GIS.Geometry
             // New long is long0 + atan2(sin(brng).sin(angle).cos(lat1), cos(angle) – sin(lat1).sin(lat 2) 
             var y = Math.Sin(brng) * Math.Sin(angle) * Math.Cos(latA);
             var x = Math.Cos(angle) - (Math.Sin(latA) * Math.Sin(lat2));
-            var long2 = longA + Math.Atan2(y, x);
+            // Normalised to [-180, 180), so 179.9 and one degree east give -179.1.
+            var long2 = ((longA + Math.Atan2(y, x) + (3 * Math.PI)) % (2 * Math.PI)) - Math.PI;
 
             var sourcePosition = source as GnssPosition;
 

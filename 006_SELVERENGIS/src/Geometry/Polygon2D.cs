@@ -44,7 +44,7 @@ namespace SELVEREN.GIS.Geometry
 
         public virtual string ToWKt()
         {
-            throw new NotImplementedException();
+            return "POLYGON " + Wkt.Rings(Rings);
         }
 
         public virtual byte[] ToWkb()

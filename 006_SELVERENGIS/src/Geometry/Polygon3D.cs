@@ -24,6 +24,11 @@ namespace SELVEREN.GIS.Geometry
         /// </summary>
         public System.Collections.Generic.IList<System.Collections.Generic.IList<Point3D>> Rings { get; set; }
 
+        public virtual string ToWKt()
+        {
+            return "POLYGON Z " + Wkt.Rings(Rings);
+        }
+
         public virtual byte[] ToWkb()
         {
             return WkbFactory.GetWkbFromPolygon3D(this);

@@ -16,6 +16,11 @@ namespace SELVEREN.GIS.Geometry
 
         public IList<Point2D> Points { get; private set; }
 
+        public virtual string ToWKt()
+        {
+            return "LINESTRING " + Wkt.Coordinates(Points);
+        }
+
         public virtual byte[] ToWkb()
         {
             return WkbFactory.GetWkbFromLine2D(this);

@@ -72,7 +72,7 @@ namespace SELVEREN.GIS.Geometry
 
         public virtual string ToWKt()
         {
-            throw new System.NotImplementedException();
+            return "LINESTRING Z " + Wkt.Coordinates(Points);
         }
 
         public virtual byte[] ToWkb()

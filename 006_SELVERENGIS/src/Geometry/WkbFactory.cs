@@ -207,7 +207,7 @@ namespace SELVEREN.GIS.Geometry
 
             int type = EndianAwareBitConverter.ToInt32(wkb, 1, endian);
 
-            if (type != 3)
+            if (type != 1003)
                 throw new InvalidOperationException("The well-known binary representation is not a 3D polygon.");
 
             var numRings = EndianAwareBitConverter.ToUInt32(wkb, 5, endian);
@@ -386,7 +386,7 @@ namespace SELVEREN.GIS.Geometry
             using (var writer = new BinaryWriter(stream))
             {
                 writer.Write(GetEndianByte());
-                writer.Write(System.BitConverter.GetBytes(3U));
+                writer.Write(System.BitConverter.GetBytes(1003U));
                 writer.Write(System.BitConverter.GetBytes(numRings));
 
                 /*

@@ -307,11 +307,11 @@ namespace SELVEREN.GIS.Nmea
         /// <summary>
         /// Casts the field's integer straight onto FixQuality, so the enum's numeric values must
         /// match the sentence's fix indicator codes; a number with no named member still yields
-        /// that raw value.
+        /// that raw value, and an empty field (no fix yet) gives Invalid.
         /// </summary>
         protected FixQuality GetFixQuality(string fixIndicatorString)
         {
-            return (FixQuality) Enum.ToObject(typeof(FixQuality), (object) GetInt(fixIndicatorString));
+            return (FixQuality) Enum.ToObject(typeof(FixQuality), (object) (GetInt(fixIndicatorString) ?? 0));
         }
 
         /// <summary>
@@ -592,12 +592,13 @@ namespace SELVEREN.GIS.Nmea
         /// <summary>
         /// Cuts the sentence at fixed positions: talker at 1–2, code at 3–5, data from index 7 with
         /// CruftLength framing characters taken off, and checksum from the last two characters. For
-        /// "$GPXXX,1,2*3F" (13 characters) this gives "GP", "XXX", "1,2" and 0x3F = 63. The
-        /// positions assume a five-character address, and a string under ten characters throws from
-        /// Substring.
+        /// "$GPXXX,1,2*3F" (13 characters) this gives "GP", "XXX", "1,2" and 0x3F = 63. Trailing
+        /// white space such as the CR/LF that receivers send is cut off first. The positions assume
+        /// a five-character address, and a string under ten characters throws from Substring.
         /// </summary>
         private static Tuple<string, string, string, int> GetStringComponents(string nmeaString)
         {
+            nmeaString = nmeaString.TrimEnd();
             string talker = nmeaString.Substring(1, 2);
             string message = nmeaString.Substring(3, 3);
             string data = nmeaString.Substring(7, nmeaString.Length - CruftLength);
@@ -609,19 +610,9 @@ namespace SELVEREN.GIS.Nmea
                     CultureInfo.InvariantCulture,
                     out int checksumValue))
             {
-                // When the last two characters are not hex, as when trailing white space follows
-                // the digits, the two characters before the trimmed length are tried; a second
-                // failure throws ArgumentException.
-                dataChecksum = nmeaString.Substring(nmeaString.Trim().Length - 2, 2);
-                if (!SafeParse.TryParseInt32(
-                        $"{dataChecksum}",
-                        NumberStyles.AllowHexSpecifier,
-                        CultureInfo.InvariantCulture,
-                        out checksumValue))
-                {
-                    var exceptionMessage = Resources.NmeaString_ChecksumCannotBeParsed;
-                    throw new ArgumentException(exceptionMessage);
-                }
+                // When the last two characters are not hex, ArgumentException is thrown.
+                var exceptionMessage = Resources.NmeaString_ChecksumCannotBeParsed;
+                throw new ArgumentException(exceptionMessage);
             }
 
             return Tuple.Create(talker, message, data, checksumValue);
@@ -726,7 +717,7 @@ namespace SELVEREN.GIS.Nmea
         /// </summary>
         public override string ToString()
         {
-            return $"${Talker}{Message},{Data}{Checksum:X2}";
+            return $"${Talker}{Message},{Data}*{Checksum:X2}";
         }
 
         #endregion ToString

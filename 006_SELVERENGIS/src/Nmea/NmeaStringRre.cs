@@ -29,7 +29,7 @@ namespace SELVEREN.GIS.Nmea
 
         protected override void ParseData(string[] data)
         {
-            if (data.Length >= 6)
+            if (data.Length >= 3)
             {
                 NumberOfSattelites = GetInt(data[0]);
                 for (var i = 0; i < (NumberOfSattelites * 2); i += 2)

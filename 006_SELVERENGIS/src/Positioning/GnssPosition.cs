@@ -210,8 +210,6 @@ namespace SELVEREN.GIS.Positioning
             double bestPosAccuracy = double.MaxValue;
             Speed newSpeed = new Speed();
             int bestSatellite = 0;          // Guaranteed to find at least one.
-            int fixQuality = 0;
-            int fixType = 0;
             int geoidCount = 0;
             int mohUsed = 0;
             AngularMovingAverage trueMa = new AngularMovingAverage(positionsToAverage.Count);
@@ -239,9 +237,6 @@ namespace SELVEREN.GIS.Positioning
                     mohUsed++;
                 }
 
-                fixQuality += (int)location.FixQuality;
-                fixType += (int)location.FixType;
-
                 if (location.Accuracy != null)
                 {
                     if (location.Accuracy.HorizontalDilution != null && location.Accuracy.HorizontalDilution < bestHorizAccuracy && location.Accuracy.HorizontalDilution != null)
@@ -257,19 +252,13 @@ namespace SELVEREN.GIS.Positioning
             newLong = newLong / positionsToAverage.Count;
             newElevation = newElevation / positionsToAverage.Count;
 
-            FixQuality newFixQuality = positionsToAverage.Last().FixQuality;
-            FixType newFixType = positionsToAverage.Last().FixType;
-            try
-            {
-                newFixQuality = (FixQuality)(int)Math.Ceiling(((double)fixQuality / positionsToAverage.Count));
-                newFixType = (FixType)(int)Math.Ceiling(((double)fixType / positionsToAverage.Count));
-            }
-            catch (Exception)
-            {
-            }
+            // Fix quality and type are kinds, not amounts: the most frequent one is taken, and of
+            // equally frequent ones the latest.
+            FixQuality newFixQuality = positionsToAverage.Reverse().GroupBy(p => p.FixQuality).OrderByDescending(g => g.Count()).First().Key;
+            FixType newFixType = positionsToAverage.Reverse().GroupBy(p => p.FixType).OrderByDescending(g => g.Count()).First().Key;
 
             double? newGeoidal = null;
-            if (geoidalElevation > 0 && !double.IsNaN(geoidalElevation))
+            if (geoidCount > 0 && !double.IsNaN(geoidalElevation))
                 newGeoidal = (geoidalElevation / geoidCount);
 
             double? newHorizAccuracy = null;

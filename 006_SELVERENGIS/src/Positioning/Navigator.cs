@@ -420,7 +420,7 @@ namespace SELVEREN.Gis.Positioning
 				// × sin 10° ≈ 17.4 m, which counts only if the tolerance is at least that.
 				var initialCourse = GreatCircle.GetBearing(previousPosition, waypoint);
 				// The bearing difference is not wrapped to ±180. That does not change the result,
-				// because only the absolute sine and cosine of it are used, and both repeat every
+				// because only the sine and cosine of it are used, and both repeat every
 				// 360 degrees.
 				var ccourse = GreatCircle.GetBearing(previousPosition, currentPosition);
 				// As t nears 90 degrees, cos t nears zero and r grows without bound, so a path
@@ -433,6 +433,9 @@ namespace SELVEREN.Gis.Positioning
 
 				// Convert to radians
 				t *= Math.PI / 180;
+
+				// A vehicle moving away from the waypoint (more than 90 degrees off it) cannot reach it.
+				if (Math.Cos(t) <= 0) return false;
 
 				// Compute the initial distance to the waypoint.
 				var d = GreatCircle.GetDistance(previousPosition, waypoint);
@@ -504,11 +507,11 @@ namespace SELVEREN.Gis.Positioning
 			// Compute the distance
 			var distance = GreatCircle.GetDistance(currentPosition, waypoint);
 
-			// Adjust the distance to account for the error
-			if (currentPosition.Accuracy.EstimatedHorizontalError != null)
+			// Adjust the distance to account for the error (a position without accuracy has none)
+			if (currentPosition.Accuracy?.EstimatedHorizontalError != null)
 			{
-				// Get the square root of the error (the distance)
-				distance.Meters -= Math.Sqrt(currentPosition.Accuracy.EstimatedHorizontalError.Value);
+				// The estimated horizontal error is a distance in meters
+				distance.Meters -= currentPosition.Accuracy.EstimatedHorizontalError.Value;
 
 				// Ensure no negative value (contradiction of vehicle being closer or farther away)
 				if (distance.Meters < 0) distance.Meters = 0;
@@ -658,7 +661,7 @@ namespace SELVEREN.Gis.Positioning
 		{
 			// Only the published info is cleared; no event is raised. The averages, last-known
 			// values and _previousPosition are kept, so the next valid fix carries on from them.
-			if (e.FixQuality == GnssFixQuality.Invalid || e.FixType == FixType.Invalid)
+			if (e.FixQuality == FixQuality.Invalid)
 				NavigationInfo = null;
 		}
 
@@ -675,8 +678,7 @@ namespace SELVEREN.Gis.Positioning
 			var currentPosition = e.Position;
 
 			// If bad position data, store and forward the data.
-			if (currentPosition.FixQuality == GnssFixQuality.Invalid || currentPosition.FixType == FixType.Invalid ||
-					currentPosition.FixType == FixType.NotAvailable)
+			if (currentPosition.FixQuality == FixQuality.Invalid || currentPosition.FixType == FixType.NotAvailable)
 			{
 				// Store the posiiton information.
 				NavigationInfo = new NavigationInfo(_lastKnownCourse, null, _lastKnownDistance)
@@ -702,8 +704,8 @@ namespace SELVEREN.Gis.Positioning
 
 			// If the waypoint is not set, the position is invalid, or the GNSS device is not giving valid data, then notify of such.
 			// Also notify client code of any change in position.
-			if ((waypoint == null) || (currentPosition.FixQuality == GnssFixQuality.Invalid) ||
-					(currentPosition.FixType == FixType.Invalid) || (currentPosition.FixType == FixType.NotAvailable))
+			if ((waypoint == null) || (currentPosition.FixQuality == FixQuality.Invalid) ||
+					(currentPosition.FixType == FixType.NotAvailable))
 			{
 				// Store the posiiton information.
 				NavigationInfo = new NavigationInfo(_lastKnownCourse, null, _lastKnownDistance)
