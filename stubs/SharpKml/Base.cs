@@ -165,7 +165,7 @@ namespace SharpKml.Base
             {
                 foreach (var e in document.Descendants().Where(e => e.Name.Namespace != KmlNames.Gx))
                 {
-                    e.Name = KmlNames.Kml + e.Name.LocalName;
+                    e.Name = XName.Get(e.Name.LocalName, KmlNames.Kml);
                 }
             }
             var root = KmlNames.Create(document.Root);
