@@ -195,10 +195,6 @@ namespace SharpKml.Base
                     value = DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
                 else if (type == typeof(TimeSpan))
                     value = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
-                else if (type == typeof(Uri))
-                    value = new Uri(text, UriKind.RelativeOrAbsolute);
-                else if (type.IsEnum)
-                    value = Enum.Parse(type, text, true);
                 else if (type == typeof(bool))
                     value = text == "1" || (text != "0" && bool.Parse(text));
                 else
