@@ -127,7 +127,6 @@ namespace SharpKml.Dom
 
         public void AddFeature(Feature feature)
         {
-            if (feature == null) throw new ArgumentNullException("feature");
             _features.Add(feature);
         }
 
@@ -164,13 +163,11 @@ namespace SharpKml.Dom
 
         public void AddSchema(Schema schema)
         {
-            if (schema == null) throw new ArgumentNullException("schema");
             _schemas.Add(schema);
         }
 
         public void AddStyle(StyleSelector style)
         {
-            if (style == null) throw new ArgumentNullException("style");
             _styles.Add(style);
         }
 
@@ -235,7 +232,6 @@ namespace SharpKml.Dom
 
         public void AddField(SimpleField field)
         {
-            if (field == null) throw new ArgumentNullException("field");
             _fields.Add(field);
         }
 
@@ -290,13 +286,11 @@ namespace SharpKml.Dom
 
         public void AddData(Data data)
         {
-            if (data == null) throw new ArgumentNullException("data");
             _data.Add(data);
         }
 
         public void AddSchemaData(SchemaData data)
         {
-            if (data == null) throw new ArgumentNullException("data");
             _schemaData.Add(data);
         }
 
@@ -350,7 +344,6 @@ namespace SharpKml.Dom
 
         public void AddData(SimpleData data)
         {
-            if (data == null) throw new ArgumentNullException("data");
             _simpleData.Add(data);
         }
 

@@ -42,7 +42,6 @@ namespace SharpKml.Dom
 
         public void Add(Vector point)
         {
-            if (point == null) throw new ArgumentNullException("point");
             _points.Add(point);
         }
 
@@ -119,13 +118,11 @@ namespace SharpKml.Dom.GX
 
         public void AddCoordinate(Vector coordinate)
         {
-            if (coordinate == null) throw new ArgumentNullException("coordinate");
             _coordinates.Add(coordinate);
         }
 
         public void AddAngle(Angle angle)
         {
-            if (angle == null) throw new ArgumentNullException("angle");
             _angles.Add(angle);
         }
 
