@@ -93,7 +93,7 @@ namespace SharpKml.Dom
 
         internal override IEnumerable<Element> Children { get { return KmlNames.Some(Description, ExtendedData); } }
 
-        // The feature's own elements in KML 2.2 order; styles and ExtendedData follow in WriteTail.
+        // The feature's own elements in KML 2.2 order: name, description, styleUrl, styles, ExtendedData.
         internal override void WriteContent(XmlWriter w)
         {
             base.WriteContent(w);
