@@ -1,3 +1,4 @@
+using SELVEREN.Common;
 using System.Reflection;
 using System.Linq;
 namespace System

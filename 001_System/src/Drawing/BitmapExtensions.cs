@@ -33,7 +33,7 @@ namespace System.Drawing
 				var underLayDC = overLay.GetHdc();
 				try
 				{
-					var blendFunction = new BlendFunction
+					var blendFunction = new SELVEREN.Common.BlendFunction
 					{
 						BlendOp = 0, // AC_SRC_OVER
 						BlendFlags = 0,

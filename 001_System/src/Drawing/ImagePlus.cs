@@ -5,6 +5,7 @@
  */
 using System.IO;
 using SELVEREN.CFX;
+using NativeMethods = SELVEREN.CFX.NativeMethods;
 using SELVEREN.Common;
 
 namespace System.Drawing

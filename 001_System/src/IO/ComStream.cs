@@ -59,7 +59,7 @@ namespace System.IO
 		{
 			throw new NotImplementedException();
 		}
-		public void Stat(out STATSTG pstatstg, int grfStatFlag)
+		public void Stat(out System.Runtime.InteropServices.ComTypes.STATSTG pstatstg, int grfStatFlag)
 		{
 			throw new NotImplementedException();
 		}

@@ -6,6 +6,7 @@
 using System.Text;
 using SELVEREN.Common;
 using SELVEREN.CFX;
+using NativeMethods = SELVEREN.CFX.NativeMethods;
 
 namespace System.Power
 {

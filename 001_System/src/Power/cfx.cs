@@ -81,14 +81,14 @@ namespace System.Power
         {
             flag = flag & 0xFF0000;
 
-            var powerState = flag != 0 ? (PowerState)Enum.ToObject(typeof(PowerState), flag) : PowerState.Undefined;
+            var powerState = flag != 0 ? (PowerState)Enum.ToObject(typeof(PowerState), flag) : PowerState.Unknown;
 
             return powerState;
         }
 
         private void AttachToPowerNotification()
         {
-            SELVEREN.CFX.MsgQOptions messageQueueOptions = new SELVEREN.CFX.MsgQOptions();
+            SELVEREN.Common.MsgQOptions messageQueueOptions = new SELVEREN.Common.MsgQOptions();
             messageQueueOptions.dwSize = (uint)Marshal.SizeOf(messageQueueOptions);
             messageQueueOptions.dwFlags = 0;
             // At most 20 messages can wait in the queue. 0x2710 is 10000 bytes per message, the

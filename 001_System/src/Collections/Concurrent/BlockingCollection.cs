@@ -30,7 +30,7 @@ namespace System.Collections.Concurrent
         public BlockingCollection(int boundedCapacity)
         {
             _boundedCapacity = boundedCapacity;
-            _collection = new ConcurrentQueue<T>(boundedCapacity);
+            _collection = new ConcurrentQueue<T>();
         }
 
         /// <summary>

@@ -1,14 +1,15 @@
 namespace SELVEREN.CFX
 {
-  using System;
-  using System.Drawing;
-  using System.Drawing.Drawing2D;
-  using System.Drawing.Imaging;
-  using System.MobileEnvironment;
-  using System.Runtime.CompilerServices;
-  using System.Runtime.InteropServices;
-  using System.Runtime.InteropServices.ComTypes;
-  using System.Text;
+  using global::System;
+  using global::System.Drawing;
+  using global::System.Drawing.Drawing2D;
+  using global::System.Drawing.Imaging;
+  using static global::System.MobileEnvironment;
+  using global::System.Runtime.CompilerServices;
+  using global::System.Runtime.InteropServices;
+  using global::System.Runtime.InteropServices.ComTypes;
+  using global::System.Text;
+  using global::SELVEREN.Common;
 
   internal class NativeMethods
   {

@@ -5,6 +5,7 @@ namespace System.Threading.Tasks
     {
         None = 1,
         LongRunning = 2,
-        AttachedToParent = 4
+        AttachedToParent = 4,
+        PreferFairness = 8
     }
 }

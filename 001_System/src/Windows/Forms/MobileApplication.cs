@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Input;
 using JetBrains.Annotations;
 using SELVEREN.CFX;
 using SELVEREN.CFX.System.Windows.Forms;
@@ -19,7 +20,7 @@ namespace System.Windows.Forms
         private static readonly ThreadLocal<ApplicationContext> Contexts = new ThreadLocal<ApplicationContext>();
         private static readonly Assembly EntryAssembly;
         private static readonly object FilterLock = new object();
-        private static readonly List<IMessageFilter> Filters = new List<IMessageFilter>();
+        private static readonly List<SELVEREN.CFX.System.Windows.Forms.IMessageFilter> Filters = new List<SELVEREN.CFX.System.Windows.Forms.IMessageFilter>();
         private static readonly Dictionary<Guid, NamedMutex> SingleInstanceMutexes = new Dictionary<Guid, NamedMutex>();
 
         private static Dispatcher _dispatcher;
@@ -135,7 +136,7 @@ namespace System.Windows.Forms
         ///     to install.
         /// </param>
         [PublicAPI]
-        public static void AddMessageFilter([NotNull] IMessageFilter messageFilter)
+        public static void AddMessageFilter([NotNull] SELVEREN.CFX.System.Windows.Forms.IMessageFilter messageFilter)
         {
             lock (FilterLock)
                 Filters.Add(messageFilter);
@@ -210,7 +211,7 @@ namespace System.Windows.Forms
         ///     The implementation of <see cref="IMessageFilter"/> to remove.
         /// </param>
         [PublicAPI]
-        public static void RemoveMessageFilter([NotNull] IMessageFilter messageFilter)
+        public static void RemoveMessageFilter([NotNull] SELVEREN.CFX.System.Windows.Forms.IMessageFilter messageFilter)
         {
             lock (FilterLock)
                 if (Filters.Contains(messageFilter))

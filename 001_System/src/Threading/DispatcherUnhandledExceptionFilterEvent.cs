@@ -1,5 +1,0 @@
-namespace System.Threading
-{
-    public delegate void DispatcherUnhandledExceptionFilterEventHandler(Object sender,
-                                                                        DispatcherUnhandledExceptionFilterEventArgs e);
-}
