@@ -13,6 +13,7 @@ namespace System.Collections.Concurrent
     {
         private readonly int _boundedCapacity;
         private readonly IProducerConsumerCollection<T> _collection;
+        private readonly object _addLock = new object();
         private readonly object _consumingEventLock = new object();
         private readonly List<AutoResetEvent> _consumingEvents = new List<AutoResetEvent>();
         private readonly ManualResetEvent _completedAddingEvent = new ManualResetEvent(false);
@@ -97,7 +98,7 @@ namespace System.Collections.Concurrent
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
 
-                Monitor.Enter(_collection.SyncRoot);
+                Monitor.Enter(_addLock);
                 try
                 {
                     if (_boundedCapacity == 0)
@@ -107,7 +108,7 @@ namespace System.Collections.Concurrent
                 }
                 finally
                 {
-                    Monitor.Exit(_collection.SyncRoot);
+                    Monitor.Exit(_addLock);
                 }
 
                 if (!done)
@@ -130,7 +131,7 @@ namespace System.Collections.Concurrent
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
 
-                Monitor.Enter(_collection.SyncRoot);
+                Monitor.Enter(_addLock);
                 try
                 {
                     if (_boundedCapacity == 0)
@@ -140,7 +141,7 @@ namespace System.Collections.Concurrent
                 }
                 finally
                 {
-                    Monitor.Exit(_collection.SyncRoot);
+                    Monitor.Exit(_addLock);
                 }
 
                 if (!done)
@@ -307,7 +308,7 @@ namespace System.Collections.Concurrent
             ThrowIfCompleteAdding();
 
             var done = false;
-            Monitor.Enter(_collection.SyncRoot);
+            Monitor.Enter(_addLock);
             try
             {
                 if (_boundedCapacity == 0)
@@ -317,7 +318,7 @@ namespace System.Collections.Concurrent
             }
             finally
             {
-                Monitor.Exit(_collection.SyncRoot);
+                Monitor.Exit(_addLock);
             }
 
             if (done) NotifyConsumingEvents();
@@ -343,7 +344,7 @@ namespace System.Collections.Concurrent
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
 
-                Monitor.Enter(_collection.SyncRoot);
+                Monitor.Enter(_addLock);
                 try
                 {
                     if (_boundedCapacity == 0) done = _collection.TryAdd(item);
@@ -351,7 +352,7 @@ namespace System.Collections.Concurrent
                 }
                 finally
                 {
-                    Monitor.Exit(_collection.SyncRoot);
+                    Monitor.Exit(_addLock);
                 }
 
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
@@ -395,7 +396,7 @@ namespace System.Collections.Concurrent
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
 
-                Monitor.Enter(_collection.SyncRoot);
+                Monitor.Enter(_addLock);
                 try
                 {
                     if (_boundedCapacity == 0)
@@ -405,7 +406,7 @@ namespace System.Collections.Concurrent
                 }
                 finally
                 {
-                    Monitor.Exit(_collection.SyncRoot);
+                    Monitor.Exit(_addLock);
                 }
 
                 if (done) NotifyConsumingEvents();
@@ -437,7 +438,7 @@ namespace System.Collections.Concurrent
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
 
-                Monitor.Enter(_collection.SyncRoot);
+                Monitor.Enter(_addLock);
                 try
                 {
                     if (_boundedCapacity == 0)
@@ -447,7 +448,7 @@ namespace System.Collections.Concurrent
                 }
                 finally
                 {
-                    Monitor.Exit(_collection.SyncRoot);
+                    Monitor.Exit(_addLock);
                 }
 
                 if (done) NotifyConsumingEvents();

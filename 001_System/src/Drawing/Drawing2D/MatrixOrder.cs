@@ -2,7 +2,7 @@ namespace System.Drawing.Drawing2D
 {
     public enum MatrixOrder
     {
-        Append = 0,
-        Prepend = 1
+        Append = 1,
+        Prepend = 0
     }
 }

@@ -2,11 +2,11 @@ namespace System.Drawing.Drawing2D
 {
     public enum SmoothingMode
     {
-        AntiAlias = 0,
-        Default = 1,
+        AntiAlias = 4,
+        Default = 0,
         HighQuality = 2,
-        HighSpeed = 3,
-        Invalid = 4,
-        None = 5
+        HighSpeed = 1,
+        Invalid = -1,
+        None = 3
     }
 }

@@ -187,11 +187,17 @@ namespace System.Threading.Tasks
             return continuationTask;
         }
 
+        private TResult _result;
+
         /// <summary>
-        /// Set only inside InvokeDelegate. It reads as default(TResult) until the function has
-        /// returned, and it stays default if the function throws.
+        /// Set only inside InvokeDelegate. Reading it waits until the task has ended, and throws
+        /// the task's AggregateException if the function threw.
         /// </summary>
-        public TResult Result { get; private set; }
+        public TResult Result
+        {
+            get { Wait(); return _result; }
+            private set { _result = value; }
+        }
 
         /// <summary>
         /// One factory instance is shared per closed generic type; for example, all code using

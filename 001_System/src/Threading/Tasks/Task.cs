@@ -92,9 +92,8 @@ namespace System.Threading.Tasks
 		{
 			get
 			{
-				if (!InternalCurrentTasks.ContainsKey(Thread.CurrentThread.ManagedThreadId))
-					return null;
-				return InternalCurrentTasks[Thread.CurrentThread.ManagedThreadId];
+				lock (InternalCurrentTasks)
+					return InternalCurrentTasks.TryGetValue(Thread.CurrentThread.ManagedThreadId, out var task) ? task : null;
 			}
 		}
 
@@ -495,7 +494,10 @@ namespace System.Threading.Tasks
 					if (_childTasks.All(t => t.IsCompleted))
 					{
 						if (_exception != null)
+						{
+							_exceptionAccessed = true;
 							throw _exception;
+						}
 
 						return true;
 					}

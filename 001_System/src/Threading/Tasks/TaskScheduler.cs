@@ -64,7 +64,8 @@ namespace System.Threading.Tasks
             Exception ex = null;
             try
             {
-                Task.InternalCurrentTasks.Override(Thread.CurrentThread.ManagedThreadId, task);
+                lock (Task.InternalCurrentTasks)
+                    Task.InternalCurrentTasks.Override(Thread.CurrentThread.ManagedThreadId, task);
                 result = task.Execute();
             }
             catch (Exception e)
@@ -94,7 +95,8 @@ namespace System.Threading.Tasks
                     task.TryCompleteTask();
                     task.Dispose();
                 }
-                Task.InternalCurrentTasks.TryRemove(Thread.CurrentThread.ManagedThreadId);
+                lock (Task.InternalCurrentTasks)
+                    Task.InternalCurrentTasks.TryRemove(Thread.CurrentThread.ManagedThreadId);
             }
             return result;
         }
