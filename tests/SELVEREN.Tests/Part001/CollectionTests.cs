@@ -1,0 +1,104 @@
+extern alias lib;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using ConcurrentStack = lib::System.Collections.Concurrent.ConcurrentStack<int>;
+using ObserverList = lib::System.ObserverList<int>;
+using Lazy = lib::System.Lazy<int>;
+using Tuple = lib::System.Tuple<string>;
+using ThreadLocal = lib::System.ThreadLocal<int>;
+
+namespace SELVEREN.Tests.Part001
+{
+    // Job 2: hand items between threads and keep shared state.
+    public class CollectionTests
+    {
+        private static lib::System.Collections.Concurrent.BlockingCollection<int> NewQueue(int capacity = 0)
+        {
+            // As the track writer builds it: over the BCL queue.
+            return capacity == 0
+                ? new lib::System.Collections.Concurrent.BlockingCollection<int>(new ConcurrentQueue<int>())
+                : new lib::System.Collections.Concurrent.BlockingCollection<int>(new ConcurrentQueue<int>(), capacity);
+        }
+
+        [Fact]
+        public void ItemsPassBetweenThreadsAndSharedStateHolds()
+        {
+            var queue = NewQueue();
+            var consumed = new List<int>();
+            var consumer = new Thread(() => consumed.AddRange(queue.GetConsumingEnumerable()));
+            consumer.Start();
+            for (var i = 1; i <= 100; i++) queue.Add(i);
+            queue.CompleteAdding();
+            Assert.True(consumer.Join(10000));
+            Assert.Equal(Enumerable.Range(1, 100), consumed);
+
+            var stack = new ConcurrentStack();
+            Enumerable.Range(1, 3).AsParallel().ForAll(stack.Push);
+            Assert.Equal(new[] { 1, 2, 3 }, stack.OrderBy(i => i));
+            stack.Push(4);
+            Assert.Equal(4, new lib::System.Collections.Concurrent.BlockingCollection<int>(stack).Take());
+            Assert.Equal(3, stack.Count);
+
+            var created = 0;
+            var lazy = new Lazy(() => Interlocked.Increment(ref created));
+            Assert.False(lazy.IsValueCreated);
+            var values = Enumerable.Range(0, 8).AsParallel().Select(_ => lazy.Value).ToArray();
+            Assert.All(values, v => Assert.Equal(1, v));
+            Assert.Equal(1, created);
+
+            Assert.Equal("a", new Tuple("a").Item1);
+
+            var local = new ThreadLocal();
+            local.SetValue(5);
+            var other = -1;
+            var thread = new Thread(() => other = local.Value);
+            thread.Start();
+            thread.Join();
+            Assert.Equal(5, local.Value);
+            Assert.Equal(0, other);
+        }
+
+        [Fact]
+        public void BoundsTimeoutsAndCompletionAreKept()
+        {
+            var queue = NewQueue(1);
+            Assert.True(queue.TryAdd(1, 100));
+            Assert.False(queue.TryAdd(2, 60));
+            Assert.Equal(1, queue.Take());
+            Assert.False(queue.TryTake(out var none, 60));
+            queue.CompleteAdding();
+            Assert.Throws<System.InvalidOperationException>(() => queue.Add(3));
+            Assert.Empty(queue.GetConsumingEnumerable());
+        }
+
+        [Fact]
+        public void ObserversHearEachValueUntilTheyUnsubscribeAndCompletionOnce()
+        {
+            var list = new ObserverList();
+            var first = new Recorder();
+            var second = new Recorder();
+            var subscription = list.AddObserver(first);
+            list.AddObserver(second);
+            list.OnNext(1);
+            subscription.Dispose();
+            list.OnNext(2);
+            list.OnError(new System.Exception("x"));
+            list.Dispose();
+            list.Dispose();
+            Assert.Equal(new[] { "1" }, first.Seen);
+            Assert.Equal(new[] { "1", "2", "error", "done" }, second.Seen);
+            Assert.Throws<System.ArgumentNullException>(() => list.AddObserver(null));
+        }
+
+        private class Recorder : System.IObserver<int>
+        {
+            public readonly List<string> Seen = new List<string>();
+            public void OnNext(int value) { Seen.Add(value.ToString()); }
+            public void OnError(System.Exception error) { Seen.Add("error"); }
+            public void OnCompleted() { Seen.Add("done"); }
+        }
+    }
+}
