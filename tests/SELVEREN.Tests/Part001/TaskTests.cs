@@ -101,6 +101,15 @@ namespace SELVEREN.Tests.Part001
             running.Cancel();
             var error = Assert.Throws<AggregateException>(() => loop.Wait(5000));
             Assert.IsType<OperationCanceledException>(error.InnerExceptions.Single());
+
+            var stopping = new CancellationTokenSource();
+            var polled = stopping.Token;
+            started.Reset();
+            var polling = Task.Run(() => { started.Set(); while (!polled.IsCancellationRequested) Thread.Sleep(5); }, polled);
+            Assert.True(started.WaitOne(5000));
+            stopping.Cancel();
+            Assert.True(polling.Wait(5000));
+            Assert.Equal(TaskStatus.Canceled, polling.Status);
         }
 
         [Fact]

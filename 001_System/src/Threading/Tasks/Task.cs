@@ -382,7 +382,7 @@ namespace System.Threading.Tasks
 			if (CancellationToken.IsCancellationRequested)
 			{
 				_internalStatus = 4;
-				return false;
+				return true;
 			}
 
 			return true;
