@@ -31,6 +31,7 @@ namespace SELVEREN.CFMvvm.Binding
 
 		protected override void Dispose(bool disposing)
 		{
+			base.Dispose(disposing);
 			BindingManager.Dispose(disposing);
 		}
 

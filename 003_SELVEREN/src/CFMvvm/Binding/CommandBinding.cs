@@ -31,6 +31,9 @@ namespace SELVEREN.CFMvvm.Binding {
     #region Public Methods and Operators
 
     public virtual void DetachBinding() {
+      if (this.BindingManager != null) {
+        this.BindingManager.Unregister(this);
+      }
       DetachCommand();
       if (this._triggers != null) {
         this._triggers.Clear();
@@ -138,7 +141,7 @@ namespace SELVEREN.CFMvvm.Binding {
         this.Command.Execute(null);
       }
     }
-    void DetachCommand() {
+    internal void DetachCommand() {
       if (this.Command != null) {
         this.Command.CanExecuteChanged -= this.OnCommandCanExecuteChanged;
         this.Command = null;
@@ -181,12 +184,27 @@ namespace SELVEREN.CFMvvm.Binding {
     #region Public Methods and Operators
 
     public override void InvalidateCanExecute() {
+      if (this.BindingManager != null && !BindingManager.Active) {
+        return;
+      }
+
       if (this.Command != null) {
-        // The parameter is computed fresh for every CanExecute query, so it reflects the current
-        // state of its source.
-        T param = this.GetParameter();
-        bool canExecuteNow = this.Command.CanExecute(param);
+        bool canExecuteNow;
+
+        try {
+          // The parameter is computed fresh for every CanExecute query, so it reflects the current
+          // state of its source.
+          canExecuteNow = this.Command.CanExecute(this.GetParameter());
+        }
+        catch (Exception ex) {
+          BindingManager.RaiseBindingError(ex);
+          return;
+        }
+
         this.CheckCanExecute(canExecuteNow);
+      }
+      else {
+        this.CheckCanExecute(false);
       }
     }
 

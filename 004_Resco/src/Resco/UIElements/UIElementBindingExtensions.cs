@@ -1075,10 +1075,9 @@ namespace Resco.UIElements
 			}
 			
 			var parent = element.Parent;
-			// This is set to the first parent so that, when the element has no parent, it stays
-			// null and the later check throws. An element without a parent therefore never reaches
-			// the ElementContainer stage.
-			UIControl parentControl = parent;
+			// This is set to the first parent, or to the element itself when it is a root UIControl,
+			// so that a root control reaches the ElementContainer stage through its own container.
+			UIControl parentControl = parent ?? control;
 			while (parent != null)
 			{
 				// At each level, an ancestor that implements IBindingHost wins over any manager

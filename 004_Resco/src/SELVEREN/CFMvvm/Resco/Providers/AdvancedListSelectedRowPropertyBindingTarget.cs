@@ -67,11 +67,13 @@ namespace SELVEREN.CFMvvm.Resco.Providers
         /// Gets the current value on the target.
         /// </summary>
         /// <returns>
-        /// The default value of <typeparamref name="T"/>.
+        /// The data source item of the selected row, or the default value of <typeparamref name="T"/>.
         /// </returns>
         protected override T GetCurrentTargetValue()
         {
-            return default(T);
+            var list = this._advancedList.DataSource as System.Collections.IList;
+            var row = this._advancedList.SelectedRow;
+            return list != null && row != null ? (T)list[row.Index] : default(T);
         }
 
         /// <summary>
@@ -80,12 +82,31 @@ namespace SELVEREN.CFMvvm.Resco.Providers
         /// <param name="value">The data for synchronization with the target.</param>
         protected override void SyncTargetValue(T value)
         {
-            this._advancedList.BeginInvoke(
-                new Action(() =>
+            Action select = () =>
+                {
+                    var list = this._advancedList.DataSource as System.Collections.IList;
+                    int index = list != null ? list.IndexOf(value) : -1;
+                    this._internallySettingValue = true;
+                    try
                     {
-                        int index = ((System.Collections.IList)this._advancedList.DataSource).IndexOf(value);
                         this._advancedList.SelectedRow = index >= 0 ? this._advancedList.DataRows[index] : null;
-                    }));
+                    }
+                    finally
+                    {
+                        this._internallySettingValue = false;
+                    }
+                };
+
+            // Deferred while the list has a window, so that a data source bound in the same
+            // update is in place first; BeginInvoke would throw before the handle exists.
+            if (this._advancedList.IsHandleCreated)
+            {
+                this._advancedList.BeginInvoke(select);
+            }
+            else
+            {
+                select();
+            }
         }
 
         /// <summary>
@@ -103,9 +124,9 @@ namespace SELVEREN.CFMvvm.Resco.Providers
         /// <param name="e">The <see cref="RowEventArgs"/> instance containing the event data.</param>
         private void WhenRowIsSelected(object sender, RowEventArgs e)
         {
-            if (this._internallySettingValue)
+            if (!this._internallySettingValue)
             {
-                this._internallySettingValue = false;
+                this.SetValueFromTarget(this.GetCurrentTargetValue());
             }
         }
     }

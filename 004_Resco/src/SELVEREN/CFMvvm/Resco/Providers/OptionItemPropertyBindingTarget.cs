@@ -152,7 +152,7 @@ namespace SELVEREN.CFMvvm.Resco.Providers
         /// <param name="e">The <see cref="UIOptionActionEventArgs"/> instance containing the event data.</param>
         private void WhenItemChanges(object sender, UIOptionActionEventArgs e)
         {
-            if (e.Item == this._optionItem)
+            if (e.Item == this._optionItem && (this._validFunc == null || this._validFunc()))
             {
                 this.SetValueFromTarget(this.GetCurrentTargetValue());
             }
