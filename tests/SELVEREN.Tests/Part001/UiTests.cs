@@ -84,6 +84,7 @@ namespace SELVEREN.Tests.Part001
                 Assert.Equal(uiThread, scheduled);
                 SynchronizationContext.SetSynchronizationContext(null);
             });
+            lib::System.Windows.Forms.MobileApplication.ScreenOrientation = ScreenOrientation.Angle0;
         }
 
         [Fact]
