@@ -749,7 +749,8 @@ typedef struct {
     uint16_t wProcessorArchitecture, wReserved;
     DWORD dwPageSize;
     void *lpMinimumApplicationAddress, *lpMaximumApplicationAddress;
-    DWORD dwActiveProcessorMask, dwNumberOfProcessors, dwProcessorType, dwAllocationGranularity;
+    uintptr_t dwActiveProcessorMask;
+    DWORD dwNumberOfProcessors, dwProcessorType, dwAllocationGranularity;
     uint16_t wProcessorLevel, wProcessorRevision;
 } SYSTEM_INFO;
 
@@ -764,7 +765,7 @@ API void GetSystemInfo(SYSTEM_INFO *info)
     info->lpMinimumApplicationAddress = (void *)0x10000;
     info->lpMaximumApplicationAddress = (void *)0x7FFFFFFFFFFF;
     info->dwNumberOfProcessors = (DWORD)cpus;
-    info->dwActiveProcessorMask = cpus >= 32 ? 0xFFFFFFFFu : (1u << cpus) - 1;
+    info->dwActiveProcessorMask = cpus >= 64 ? ~(uintptr_t)0 : ((uintptr_t)1 << cpus) - 1;
     info->dwAllocationGranularity = 0x10000;
     errno = 0;
 }
