@@ -63,7 +63,8 @@ namespace System.Power
         {
             // Signals the monitor thread; that thread then releases the queue, the notification
             // request and both events itself in its finally block.
-            _quitEvent.Set();
+            if (_quitEvent != null)
+                _quitEvent.Set();
 
             if (_messageThread != null)
             {
@@ -141,7 +142,6 @@ namespace System.Power
 
             if (_messageQueueEvent != null)
             {
-                _messageQueueEvent.Close();
                 _messageQueueEvent = null;
             }
 

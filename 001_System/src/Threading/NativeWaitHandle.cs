@@ -16,13 +16,13 @@ namespace System.Threading
 		public NativeWaitHandle(bool initialState, EventResetMode mode, string name)
 		{
 			_handle = NativeMethods.CreateEvent(IntPtr.Zero, mode == EventResetMode.ManualReset, initialState, name);
-			if (_handle == new IntPtr(-1))
+			if (_handle == IntPtr.Zero)
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 		}
 		public NativeWaitHandle(bool initialState, EventResetMode mode)
 		{
 			_handle = NativeMethods.CreateEvent(IntPtr.Zero, mode == EventResetMode.ManualReset, initialState, IntPtr.Zero);
-			if (_handle == new IntPtr(-1))
+			if (_handle == IntPtr.Zero)
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 		}
 		public override IntPtr Handle

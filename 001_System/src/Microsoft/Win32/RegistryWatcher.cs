@@ -36,7 +36,7 @@ namespace Microsoft.Win32
                 | SELVEREN.CFX.RegNotifyFilter.REG_NOTIFY_CHANGE_LAST_SET
                 | SELVEREN.CFX.RegNotifyFilter.FILE_NOTIFY_CHANGE_CEGETINFO );
 
-            if (registryWatchResult == IntPtr.Zero)
+            if (registryWatchResult == new IntPtr ( -1 ))
             {
                 throw new System.ComponentModel.Win32Exception ( Marshal.GetLastWin32Error () );
             }
@@ -124,7 +124,7 @@ namespace Microsoft.Win32
                                                                                  0,
                                                                                  out cbData,
                                                                                  out cbData2 );
-                        if (hr == 0 && cbData2 > 0)
+                        if (hr != 0 && cbData2 > 0)
                         {
                             IntPtr ptrData = Marshal.AllocHGlobal ( ( int )cbData2 );
                             try
@@ -135,17 +135,17 @@ namespace Microsoft.Win32
                                                                                      cbData2,
                                                                                      out cbData,
                                                                                      out cbData2 );
-                                if (hr == 0 && cbData > 0)
+                                if (hr != 0 && cbData > 0)
                                 {
                                     IntPtr dataPtr = ptrData;
                                     while (dataPtr != IntPtr.Zero)
                                     {
-                                        // Each record is read by offset: the next-record pointer
+                                        // Each record is read by offset: the next-record offset
                                         // at 0, the change mask at 4, the byte length of the key
                                         // name at 8, and the name itself from 12.
                                         uint notificationMask = ( uint )Marshal.ReadInt32 ( dataPtr, 4 );
                                         uint sizeData = ( uint )Marshal.ReadInt32 ( dataPtr, 8 );
-                                        var pKey = new IntPtr ( dataPtr.ToInt32 () + 12 );
+                                        var pKey = new IntPtr ( dataPtr.ToInt64 () + 12 );
 
                                         // The length is in bytes, so a 14-byte name gives 7
                                         // characters.
@@ -154,8 +154,9 @@ namespace Microsoft.Win32
                                         // undefined bits still reach handlers.
                                         RaiseRegistryChange ( new RegistryChangedEventArgs ( ( RegistryChangeType )Enum.ToObject ( typeof ( RegistryChangeType ), notificationMask ), subKey ) );
 
-                                        // A zero next-record pointer ends the walk.
-                                        dataPtr = new IntPtr ( Marshal.ReadInt32 ( dataPtr, 0 ) );
+                                        // A zero next-record offset ends the walk.
+                                        int nextOffset = Marshal.ReadInt32 ( dataPtr, 0 );
+                                        dataPtr = nextOffset == 0 ? IntPtr.Zero : new IntPtr ( dataPtr.ToInt64 () + nextOffset );
                                     }
                                 }
                             }

@@ -317,7 +317,7 @@ namespace System.Windows.Input
         private int HandleInputMethod(IntPtr piminfo)
         {
             string name = Marshal.PtrToStringUni(piminfo);
-            var clsid = (Guid) Marshal.PtrToStructure(new IntPtr(piminfo.ToInt32() + 520), typeof (Guid));
+            var clsid = (Guid) Marshal.PtrToStructure(new IntPtr(piminfo.ToInt64() + 520), typeof (Guid));
             TraceLogger.WriteLine(string.Format("Found input method: {0}, {1}", clsid, name));
             AvailableInputMethods.Add(new SoftInputMethod(name, clsid));
             return 1;
