@@ -185,7 +185,8 @@ static void free_handle(struct handle *h)
     pthread_mutex_unlock(&plock);
     h->magic = 0;
     free(h->path);
-    free(h);
+    /* Not freed: Mono may still hold the pointer as a WaitHandle's handle (NamedMutex sets it, and
+     * AbandonedNamedMutexException copies it), and reads its first 8 bytes, which must stay zero. */
 }
 
 static char *utf16_to_utf8(const WCHAR *s)
