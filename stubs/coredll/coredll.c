@@ -36,7 +36,6 @@
 #include <sys/inotify.h>
 #include <sys/mman.h>
 #include <sys/stat.h>
-#include <sys/statvfs.h>
 #include <sys/syscall.h>
 #include <time.h>
 #include <unistd.h>
@@ -745,7 +744,7 @@ API BOOL ShowWindow(void *hwnd, int32_t cmd)
     return ret(was, 0);
 }
 
-/* ---- system, module, volume, network ---- */
+/* ---- system, module, network ---- */
 typedef struct {
     uint16_t wProcessorArchitecture, wReserved;
     DWORD dwPageSize;
@@ -789,27 +788,6 @@ API int32_t GetModuleFileName(void *module, char *buffer, int32_t size)
     snprintf(buffer, (size_t)size, "%s", path);
     int32_t len = (int32_t)strlen(buffer);
     return ret(len, len < (int32_t)strlen(path) ? ERROR_INSUFFICIENT_BUFFER : 0);
-}
-
-API int64_t GetVolumeInformation(const char *root, char *name, DWORD name_size, DWORD *serial,
-                                 DWORD *max_component, DWORD *fs_flags, char *fs_name, DWORD fs_name_size)
-{
-    struct statvfs v;
-    if (!root || statvfs(root, &v) != 0) return ret(0, ERROR_FILE_NOT_FOUND);
-    if (name && name_size) name[0] = 0;
-    if (serial) *serial = (DWORD)v.f_fsid;
-    if (max_component) *max_component = (DWORD)v.f_namemax;
-    if (fs_flags) *fs_flags = 0;
-    if (fs_name && fs_name_size) fs_name[0] = 0;
-    FILE *m = fopen("/proc/self/mounts", "r");
-    char dev[256], dir[1024], type[64];
-    size_t best = 0;
-    while (m && fscanf(m, "%255s %1023s %63s %*[^\n]", dev, dir, type) == 3) {
-        size_t l = strlen(dir);
-        if (!strncmp(root, dir, l) && l >= best && fs_name && fs_name_size) { best = l; snprintf(fs_name, fs_name_size, "%s", type); }
-    }
-    if (m) fclose(m);
-    return ret(1, 0);
 }
 
 /* Connected when the device has a default route. */
