@@ -86,8 +86,8 @@ namespace SELVEREN.Common
 
 	public enum Endianness
 	{
-		Big,
-		Little
+		BigEndian,
+		LittleEndian
 	}
 
     /// <summary>

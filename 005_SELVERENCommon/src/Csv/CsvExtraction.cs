@@ -7,6 +7,7 @@ namespace SELVEREN.Common.Csv
 	using SELVEREN.Common.Core;
 	using SELVEREN.Common.Data;
 	using System.Collections.Generic;
+	using CsvParseError = SELVEREN.GnssNav.Core.Csv.CsvParseError;
 
 	public class CsvExtraction
 	{

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using SELVEREN.Common.Events;
+using CsvParseError = SELVEREN.GnssNav.Core.Csv.CsvParseError;
 
 namespace SELVEREN.Common.Csv {
     public class CsvImporter {
@@ -148,6 +149,11 @@ namespace SELVEREN.Common.Csv {
                     }
 
                     payload.AddData(rowList);
+
+                    // A joined row is complete, so the next line starts a row of its own.
+                    rowsBeingProcessed.Length = 0;
+                    rowNumbersBeingProcessed = new List<int>();
+                    mLineContinuation = false;
 
                     // Notify the progress bar
                     NotifyProgressChanged(current, totalRows);

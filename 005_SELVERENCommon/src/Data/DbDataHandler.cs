@@ -327,7 +327,7 @@ namespace SELVEREN.Common.Data
 		/// <typeparam name="T">The generic value type to wrap.</typeparam>
 		/// <param name="val">The nullable value type to unwrap.</param>
 		/// <returns>Returns the wrapped nullable value type, or a null reference if the nullable is null.</returns>
-		public static object UnwrapNullable<T>(T? val) where T : struct
+		public static object UnwrapNullable<T>(this T? val) where T : struct
 		{
 			// Casting val.Value keeps the boxed type as T, so an int? holding 5 becomes a boxed
 			// int 5. An empty nullable becomes a null reference, not DBNull.Value, and callers

@@ -11,6 +11,7 @@ namespace SELVEREN.Common.Licensing
 		/// </summary>
 		Error = -1,
 		NoError = 0,
+		Success = NoError,
 		NoSerialNumber = 1,
 		SerialNumberToBig = 2,
 		SerialNumberInvalid = 3,

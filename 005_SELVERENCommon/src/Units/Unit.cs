@@ -286,7 +286,7 @@ namespace SELVEREN.Common.Units
             {
                 if (_microseconds == null)
                     _microseconds = Register("Microseconds",
-                                             Resource.ExtensionMethods_ToShortString_uV
+                                             Resource.ExtensionMethods_ToShortString_us
                                              ,
                                              Resource.ExtensionMethods_ToLongString_microseconds,
                         UnitConverter.New("Milliseconds", "Microseconds", ConvertFromMillisecondsToMicroseconds)
@@ -341,7 +341,7 @@ namespace SELVEREN.Common.Units
             {
                 if (_microvolts == null)
                     _microvolts = Register("Microvolts",
-                                           Resource.ExtensionMethods_ToShortString_mV
+                                           Resource.ExtensionMethods_ToShortString_uV
                                            ,
                                            Resource.ExtensionMethods_ToLongString_microvolts,
                         UnitConverter.New("Volts", "Microvolts", ConvertFromVoltsToMicrovolts),
@@ -503,12 +503,12 @@ namespace SELVEREN.Common.Units
         {
             get
             {
-                if (_bushelsPerAcre == null)
-                    _bushelsPerAcre = Register("BushelsPerAcre",
-                                               Resource.ExtensionMethods_ToShortString_bu_ac
+                if (_hectoliterPerHectare == null)
+                    _hectoliterPerHectare = Register("HectoliterPerHectare",
+                                               Resource.ExtensionMethods_ToShortString_hL_ha
                                                ,
-                                               Resource.ExtensionMethods_ToLongString_bushels_per_acre, UnitConverter.New("HectoliterPerHectare","BushelsPerAcre", ConvertFromHectoliterPerHectareToBushelsPerAcre));
-                return _bushelsPerAcre;
+                                               Resource.ExtensionMethods_ToLongString_hectoliters_per_hectare, UnitConverter.New("BushelsPerAcre","HectoliterPerHectare", ConvertFromBushelsPerAcreToHectoliterPerHectare));
+                return _hectoliterPerHectare;
             }
         }
 

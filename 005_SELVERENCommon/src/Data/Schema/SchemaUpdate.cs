@@ -71,6 +71,13 @@ namespace SELVEREN.Common.Data.Schema
         }
 
         /// <summary>
+        /// For XML deserialization, which sets only the two versions.
+        /// </summary>
+        public SchemaUpdate()
+        {
+        }
+
+        /// <summary>
         /// Gets or sets the post update version.
         /// </summary>
         public SchemaVersion PostUpdateVersion { get; set; }
@@ -114,7 +121,7 @@ namespace SELVEREN.Common.Data.Schema
         public SchemaUpdate(
             SchemaVersion preUpdateVersion,
             SchemaVersion postUpdateVersion,
-            string schema) : this(preUpdateVersion, postUpdateVersion, schema, null)
+            string schema) : this(preUpdateVersion, postUpdateVersion, schema, (IPostSchemaUpdateFinalizer)null)
         {
         }
 
