@@ -24,8 +24,9 @@ namespace SELVEREN.Common.Data
         {
             try
             {
+                // System.Data.SQLite answers -1 for a missing column instead of throwing.
                 ordinal = record.GetOrdinal(columName);
-                return true;
+                return ordinal >= 0;
             }
             catch (IndexOutOfRangeException)
             {
