@@ -174,10 +174,10 @@ namespace SELVEREN.GIS.Devices
                     UnsubscribeDataProvider(dataProvider);
                     OnDetectionFailed();
                     // A Timeout result is kept unless the error limit was reached. A null result
-                    // (event set but judged unsuccessful) becomes Failed, and reaching
-                    // MaxDetectionErrorCount always reports MaximumErrorsDetected.
+                    // (event set but judged unsuccessful) becomes ConnectionFail, and reaching
+                    // MaxDetectionErrorCount always reports ErrorOut.
                     if (!result.HasValue || ErrorCount >= MaxDetectionErrorCount)
-                        result = ErrorCount >= MaxDetectionErrorCount ? DetectionResult.MaximumErrorsDetected : DetectionResult.Failed;
+                        result = ErrorCount >= MaxDetectionErrorCount ? DetectionResult.ErrorOut : DetectionResult.ConnectionFail;
 
                     DataProvider = null;
                 }
@@ -253,7 +253,7 @@ namespace SELVEREN.GIS.Devices
 
             // Commands without a reply complete as soon as they are sent, since no handler was
             // registered for them.
-            if (!command.HasReply)
+            if (!command.HasReply && !result.IsComplete)
             {
                 result.Complete(true);
             }

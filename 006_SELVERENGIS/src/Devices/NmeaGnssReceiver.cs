@@ -77,6 +77,10 @@ namespace SELVEREN.GIS.Devices
         protected override void OnDetectionStart(IGnssDataProvider dataProvider)
         {  
             _dataDetectBuffer = new StringBuilder();
+            lock (_detectionDataReceived)
+            {
+                _detectionDataReceived.Clear();
+            }
         }
 
         #region " Data Processing "
@@ -103,13 +107,13 @@ namespace SELVEREN.GIS.Devices
         /// <param name="data"></param>
         protected bool CheckForNmeaData(GnssDataReceivedEventArgs args, string data)
         {
-            if (data.Contains("$GP") || (data.Contains("$") && data.Contains("\r\n")))
+            if (data.Contains("$GP") || (data.Contains("$") && data.Contains("\n")))
             {
                 // Found an NMEA message
                 return true;
             }
             
-            if (data.Contains(Environment.NewLine))
+            if (data.Contains("\n"))
             {
                 // Found readable data. Recycle the buffer. We don't have a strong "NOT NMEA MESSAGE"
                 // to look for.  Build this for other receivers off of this base class. This will allow

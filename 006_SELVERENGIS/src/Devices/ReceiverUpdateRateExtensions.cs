@@ -50,7 +50,7 @@ namespace SELVEREN.GIS.Devices
 		/// </summary>
 		/// <param name="updateRate">The update rate.</param>
 		/// <returns>The update rate enum matching the rate.</returns>
-		public static ReceiverUpdateRates ToUpdateRate(Double updateRate)
+		public static ReceiverUpdateRates ToUpdateRate(this Double updateRate)
 		{
 			// Thresholds are checked from the highest rate down, so each value lands on the
 			// highest rate it reaches: 3 Hz gives Two, 0.2 Hz gives One, and anything under 0.1
@@ -100,7 +100,7 @@ namespace SELVEREN.GIS.Devices
 				case ReceiverUpdateRates.Ten:
 					return 100;
 				case ReceiverUpdateRates.Twenty:
-					return 10;
+					return 50;
 				case ReceiverUpdateRates.FiveSeconds:
 					return 5000;
 				default:

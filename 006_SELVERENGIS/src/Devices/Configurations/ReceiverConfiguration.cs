@@ -16,7 +16,7 @@ namespace SELVEREN.GIS.Devices.Configurations
         private bool _isEnabled;
 
         protected ReceiverConfiguration(int key)
-            : this(key, null)
+            : this(key, (IList<ConfigurationParameter>)null)
         {
         }
 

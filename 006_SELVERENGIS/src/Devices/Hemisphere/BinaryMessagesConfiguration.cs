@@ -12,6 +12,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using SELVEREN.GIS.Devices.Configurations;
 
     public class BinaryMessagesConfiguration : ReceiverConfiguration
     {
@@ -22,7 +23,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
         readonly IEnumerable<HemisphereBinaryMessages> _values;
 
         public BinaryMessagesConfiguration()
-            : base(ReceiverSupportedCommandFlags.BinaryPort)
+            : base(HemisphereConfigurations.BinaryMessages)
         {
             DisplayName = "Binary Messages";
             Description = "Enable the output of the various binary messages—most notably the Bin95 and Bin96 messages—to be requested." +
@@ -52,7 +53,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
                 {
                     // A None target rate is replaced by One on the receiver itself, so it stays
                     // set for the remaining parameters and for later callers.
-                    if (hemi.TargetUpdateRate == ReceiverUpdateRates.None)
+                    if (hemi.TargetUpdateRate == ReceiverUpdateRates.Zero)
                         hemi.TargetUpdateRate = ReceiverUpdateRates.One;
                     // The rate sent is the target rate limited by GetMaxAllowedRate for this
                     // command id and receiver.

@@ -54,7 +54,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 		                                                         { JMode.GloFix, JMode.Mixed, JMode.SbasR, JMode.NullNmea };
 
 		public EnvironmentConfiguration()
-			: base( (int) ConfigurationCategory.Environment )
+			: base( HemisphereConfigurations.Environment )
 		{
 			DisplayName = "Environment";
 			Description = "Configures the receiver to a set of predefined options that are best suited for a selected environment.";

@@ -6,6 +6,7 @@
 namespace SELVEREN.GIS.Devices.Hemisphere
 {
     using System;
+    using SELVEREN.GIS.Devices.Configurations;
 
     public class HemisphereNmeaSentenceParameter : CheckboxConfigurationParameter
     {

@@ -1,8 +1,6 @@
 using System;
 using SELVEREN.Common.Logging;
-using JS.Geometry;
 using SELVEREN.GIS.Devices.Commands;
-using SELVEREN.GIS.Position.NMEA;
 
 namespace SELVEREN.GIS.Devices.Hemisphere
 {

@@ -5,7 +5,6 @@ namespace SELVEREN.GIS.Devices.Hemisphere
     using System.Diagnostics;
     using SELVEREN.Common.Logging;
     using SELVEREN.GIS.Devices.Commands;
-    using SELVEREN.GIS.Devices.Hemisphere.Models;
 
     /// <summary>
     /// Hemisphere JBin command for the binary message
@@ -35,7 +34,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
             _rate = rate;
             _message = message;
 
-            if (message == HemisphereBinaryMessages.Unspecified)
+            if (message == HemisphereBinaryMessages.Handler)
             {
                 Timeout = TimeSpan.Zero;
             }
@@ -85,7 +84,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
         /// </summary>
         public void UpdateCommand()
         {
-            UpdateCommand($"${CommandId},{(int)_message},{Rate.AsHemisphereString()}\r\n");
+            UpdateCommand($"$JBIN,{(int)_message},{Rate.AsHemisphereString()}\r\n");
         }
 
         /// <summary>
@@ -110,7 +109,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
         /// <param name="receiver">The receiver.</param>
         public override void Send(IGnssReceiver receiver)
         {
-            if (_message == HemisphereBinaryMessages.Unspecified)
+            if (_message == HemisphereBinaryMessages.Handler)
             {
                 receiver.Logger.Info("Configured hemisphere binary handler");
                 _receiver = (HemisphereReceiver)receiver;
@@ -128,7 +127,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
         /// <returns></returns>
         public override ParseResult TryParse(ReceiverReplyArgs args)
         {
-            if (_message != HemisphereBinaryMessages.Unspecified)
+            if (_message != HemisphereBinaryMessages.Handler)
             {
                 return base.TryParse(args);
             }
@@ -182,7 +181,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
         /// <returns></returns>
         protected override ParseResult ProcessChar(char ch, ReceiverReplyArgs args)
         {
-            if (_message != HemisphereBinaryMessages.Unspecified)
+            if (_message != HemisphereBinaryMessages.Handler)
             {
                 return base.ProcessChar(ch, args);
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using SELVEREN.Common.Logging;
-using JS.Geometry;
-using SELVEREN.GIS.Position.NMEA;
 
 namespace SELVEREN.GIS.Devices.Hemisphere
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text;
 using SELVEREN.Common.Logging;
 using SELVEREN.GIS.Devices.Commands;
-using JS.Geometry;
-using SELVEREN.GIS.Position.NMEA;
 
 namespace SELVEREN.GIS.Devices.Hemisphere
 {

@@ -23,7 +23,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 		}
 
 		public MaskAngleConfiguration()
-			: base( (int) ConfigurationCategory.MaskAngle )
+			: base( HemisphereConfigurations.Mask )
 		{
 			DisplayName = "Mask Angle";
 			Description =

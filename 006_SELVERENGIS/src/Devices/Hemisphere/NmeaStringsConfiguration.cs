@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SELVEREN.GIS.Devices.Configurations;
-using SELVEREN.GIS.Devices.Nmea;
 using SELVEREN.GIS.Nmea;
 
 namespace SELVEREN.GIS.Devices.Hemisphere
@@ -44,7 +43,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 				enabled = GetEnabledSentences(hemisphere.ActiveConfiguration.Response);
 			}
 
-			var nmeaTalkerConfiguration = (NmeaTalkerConfiguration)receiver.GetConfiguration(ReceiverConfigurationType.NmeaTalker);
+			var nmeaTalkerConfiguration = (NmeaTalkerConfiguration)receiver.GetConfiguration(HemisphereConfigurations.NmeaTalker);
 			foreach (HemisphereNmeaSentenceParameter item in Parameters.OfType<HemisphereNmeaSentenceParameter>())
 			{
 				// GNSS

@@ -147,7 +147,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 
             // SBAS is moved to Auto only if it is on in some mode; a receiver with SBAS off stays
             // off.
-            if (receiver.SbasCorrectionMode != SBAS.Off)
+            if (receiver.SbasCorrectionMode != SBAS.None)
             {
                 receiver.SbasCorrectionMode = SBAS.Auto;
             }

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using SELVEREN.GIS.Devices.Commands;
 using SELVEREN.GIS.Devices.Configurations;
-using SELVEREN.GIS.Position.NMEA;
 
 namespace SELVEREN.GIS.Devices.Hemisphere
 {
@@ -99,7 +98,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 
             if (configUpdateRate <= 0)
             {
-                throw new ConfigurationWarningException("Update rate cannot be set when no NMEA or Binary messages are present.  First enable NMEA or Binary messages before configurating the update rate.", cancel:"No Logging Enabled");
+                throw new ConfigurationWarningException("Update rate cannot be set when no NMEA or Binary messages are present.  First enable NMEA or Binary messages before configurating the update rate.", "No Logging Enabled");
             }
 
             var updateRate = (ReceiverUpdateRates) ui.SelectedItem.Item;
