@@ -237,7 +237,7 @@ namespace SELVEREN.GIS.Devices
                 if (_epochGsa.Count == 1)
                 {
                     position.Accuracy.UpdateFromGsa(gsa);
-                    position.FixType = gsa.Mode2;
+                    position.FixType = gsa.FixType;
                 }
             }
             else if (parsed is NmeaStringGsv gsv)
