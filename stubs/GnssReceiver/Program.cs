@@ -22,7 +22,6 @@ namespace GnssReceiver
         private static Stream _out;
         private static List<string> _messages;
         private static State _state;
-        private static State _saved;
         private static string _engine = "DF4r";
 
         private static int Main(string[] args)
@@ -45,7 +44,6 @@ namespace GnssReceiver
             var input = new FileStream(args[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
             _messages = epochs.SelectMany(e => e).Select(MessageOf).Distinct().ToList();
             _state = State.Factory();
-            _saved = _state.Copy();
             if (!nmeaOnly)
                 new Thread(() => ReadCommands(input)) { IsBackground = true }.Start();
 
@@ -268,13 +266,11 @@ namespace GnssReceiver
                     Reply("");
                     break;
                 case "JSAVE?":
-                    _saved = s.Copy();
                     Reply(" Saving Configuration. Please Wait...", " Save Complete");
                     break;
                 case "JRESET?":
                 case "JRESET":
                     _state = State.Factory();
-                    _saved = _state.Copy();
                     Reply(" Saving Configuration. Please Wait...", " Save Complete");
                     break;
             }
@@ -316,16 +312,6 @@ namespace GnssReceiver
                 foreach (var message in _messages)
                     state.Asc[message + ",PORTA"] = 1;
                 return state;
-            }
-
-            public State Copy()
-            {
-                var copy = (State)MemberwiseClone();
-                copy.Baud = new Dictionary<string, int>(Baud);
-                copy.Asc = new Dictionary<string, double>(Asc);
-                copy.Bin = new Dictionary<string, double>(Bin);
-                copy.Modes = new List<string>(Modes);
-                return copy;
             }
         }
     }

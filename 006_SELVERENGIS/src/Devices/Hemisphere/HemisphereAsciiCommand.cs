@@ -104,7 +104,11 @@ namespace SELVEREN.GIS.Devices.Hemisphere
                     case ParseResult.Complete:
                     case ParseResult.CompleteWithRemainder:
                     case ParseResult.Failed:
-                        for (var j = i + 1; j < length; j++)
+                        var j = i + 1;
+                        // The rest of a rejected reply line is dropped with it.
+                        while (result == ParseResult.Failed && j < length && State == ParseState.SkipLine)
+                            ProcessChar(binary != null ? (char)binary[j++] : ascii[j++], args);
+                        for (; j < length; j++)
                             args.UnhandledData.Add(binary != null ? binary[j] : (byte)ascii[j]);
                         if (result == ParseResult.Failed)
                             return ParseResult.Failed;
