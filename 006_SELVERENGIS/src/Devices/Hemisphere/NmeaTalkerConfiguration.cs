@@ -25,9 +25,6 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 
         public override void Save(IGnssReceiver receiver)
         {
-            ReceiverConfiguration oldConfig = receiver.GetConfiguration(1);
-            oldConfig.Save(receiver);
-
             if (IsGlonassEnabled)
             {
                 NmeaTalkerParameter param = Parameters.OfType<NmeaTalkerParameter>().
