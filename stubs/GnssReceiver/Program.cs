@@ -46,6 +46,7 @@ namespace GnssReceiver
             _state = State.Factory();
             if (!nmeaOnly)
                 new Thread(() => ReadCommands(input)) { IsBackground = true }.Start();
+            Console.WriteLine("Receiver on " + args[0]);
 
             while (true)
             {
