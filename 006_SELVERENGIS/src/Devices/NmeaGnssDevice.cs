@@ -160,7 +160,7 @@ namespace SELVEREN.GIS.Devices
                     RaiseNmeaChecksumFailed(new NmeaEventArgs(null, lines) { Message = "Checksum failed" });
                     return;
                 }
-                if (!NmeaString.TryParseString(line, out parsed) || parsed == null)
+                if (!NmeaString.TryParseString(line, out parsed))
                     parsed = null;
             }
             catch (ArgumentException)
