@@ -3,7 +3,8 @@
  * callback from a reading thread of its own, since Mono never raises SerialPort.DataReceived. A
  * failed read ends that thread and raises ErrorReceived with ReadFail. With traditional events the
  * port's own ErrorReceived and PinChanged events are passed on as well. Disable stops the reading
- * and closes the port.
+ * and closes the port. Mono 6.8 cannot open a pty as a SerialPort (it sets DTR, which a pty lacks),
+ * so a device that exists but fails to open that way is read and written as a plain file stream.
  */
 using System;
 using System.IO;
@@ -16,6 +17,7 @@ namespace SELVEREN.Common.IO.Ports
         private readonly System.IO.Ports.SerialPort _port;
         private Thread _readThread;
         private volatile bool _reading;
+        private FileStream _device;
 
         public SystemSerialPort(string portName, int baudRate, bool useTraditionalEvents)
         {
@@ -35,7 +37,7 @@ namespace SELVEREN.Common.IO.Ports
 
         public Stream BaseStream
         {
-            get { return _port.BaseStream; }
+            get { return _device ?? _port.BaseStream; }
         }
 
         public string PortName
@@ -52,17 +54,17 @@ namespace SELVEREN.Common.IO.Ports
 
         public bool IsOpen
         {
-            get { return _port.IsOpen; }
+            get { return _port.IsOpen || _device != null; }
         }
 
         public bool CDHolding
         {
-            get { return _port.CDHolding; }
+            get { return _device == null && _port.CDHolding; }
         }
 
         public bool BreakState
         {
-            get { return _port.BreakState; }
+            get { return _device == null && _port.BreakState; }
         }
 
         public void Enable(Action<byte[]> callback)
@@ -73,7 +75,15 @@ namespace SELVEREN.Common.IO.Ports
             }
 
             Disable();
-            _port.Open();
+            try
+            {
+                _port.Open();
+            }
+            catch (IOException) when (File.Exists(PortName))
+            {
+                _device = new FileStream(PortName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            }
+
             _reading = true;
             _readThread = new Thread(() => ReadLoop(callback)) { IsBackground = true, Name = "SerialPort " + PortName };
             _readThread.Start();
@@ -83,9 +93,16 @@ namespace SELVEREN.Common.IO.Ports
         {
             _reading = false;
 
+            if (_device != null)
+            {
+                _device.Dispose();
+                _device = null;
+            }
+
+            // A read blocked on a pty wakes only with its next byte; it then drops that byte.
             if (_readThread != null && _readThread != Thread.CurrentThread)
             {
-                _readThread.Join();
+                _readThread.Join(_port.ReadTimeout * 2);
             }
 
             _readThread = null;
@@ -98,17 +115,18 @@ namespace SELVEREN.Common.IO.Ports
 
         public void WriteLine(string data)
         {
-            _port.WriteLine(data);
+            Write(data + _port.NewLine);
         }
 
         public void Write(byte[] data)
         {
-            _port.Write(data, 0, data.Length);
+            BaseStream.Write(data, 0, data.Length);
+            BaseStream.Flush();
         }
 
         public void Write(string text)
         {
-            _port.Write(text);
+            Write(_port.Encoding.GetBytes(text));
         }
 
         public void Dispose()
@@ -120,13 +138,18 @@ namespace SELVEREN.Common.IO.Ports
         private void ReadLoop(Action<byte[]> callback)
         {
             var buffer = new byte[4096];
+            Stream stream = BaseStream;
 
             while (_reading)
             {
                 int count;
                 try
                 {
-                    count = _port.Read(buffer, 0, buffer.Length);
+                    count = stream.Read(buffer, 0, buffer.Length);
+                    if (count == 0 && stream is FileStream)
+                    {
+                        throw new EndOfStreamException();
+                    }
                 }
                 catch (TimeoutException)
                 {
@@ -143,7 +166,7 @@ namespace SELVEREN.Common.IO.Ports
                     return;
                 }
 
-                if (count > 0)
+                if (count > 0 && _reading)
                 {
                     var data = new byte[count];
                     Array.Copy(buffer, data, count);
