@@ -69,7 +69,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public sealed class SqlCeTransaction : IDisposable
+    public sealed class SqlCeTransaction
     {
         private readonly SQLiteTransaction _transaction;
 
@@ -81,11 +81,6 @@ namespace System.Data.SqlServerCe
         public void Commit()
         {
             SqlCeException.Run(() => _transaction.Commit());
-        }
-
-        public void Dispose()
-        {
-            _transaction.Dispose();
         }
     }
 

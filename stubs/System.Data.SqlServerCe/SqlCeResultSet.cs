@@ -119,7 +119,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public sealed class SqlCeResultSet : SqlCeUpdatableRecord, IDisposable
+    public sealed class SqlCeResultSet : SqlCeUpdatableRecord
     {
         private readonly SQLiteConnection _connection;
         private readonly string _table;
@@ -165,10 +165,6 @@ namespace System.Data.SqlServerCe
         {
             Execute("UPDATE \"" + _table + "\" SET " + string.Join(", ", Names.Select((n, i) => "\"" + n + "\" = @p" + i)) +
                     " WHERE rowid = @rowid;", Values, _rowIds[_current]);
-        }
-
-        public void Dispose()
-        {
         }
 
         private void Execute(string sql, object[] values, long? rowId)
