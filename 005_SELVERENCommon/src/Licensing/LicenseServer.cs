@@ -230,7 +230,7 @@ namespace SELVEREN.Common.Licensing
                     LicenseCloudRequestStatus? errorOccurred = FindErrorInResponse(serverResponse);
                     return errorOccurred.HasValue ? new LicenseCloudRequestResult(errorOccurred.Value, serverResponse) : new LicenseCloudRequestResult(LicenseCloudRequestStatus.NoError, serverResponse);
                 }
-                catch (TimeoutException)
+                catch (Exception ex) when (ex is TimeoutException || (ex as WebException)?.Status == WebExceptionStatus.Timeout)
                 {
                     if (retryIndex != RetryCount)
                     {

@@ -110,6 +110,26 @@ namespace SELVEREN.Tests.Part005
             Assert.Equal(LicenseCloudRequestStatus.Error, response.RequestResult.Status);
             Assert.IsType<WebException>(response.Error);
         }
+
+        [Fact]
+        public void SilentServerTimesOut()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+
+                var response = new LicenseServer(new HttpServer()) { RetryCount = 1, Timeout = 300 }.GetLicenseInfoFromServer("12345", "GNSS000000000000");
+
+                Assert.Equal(LicenseCloudRequestStatus.TimedOut, response.RequestResult.Status);
+                Assert.True(response.RequestFailed);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
     }
 
     // Job 9: post to a web server, here the local listener.
