@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using SharpKml.Dom;
+using SELVEREN.GnssNav.Core.Data;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -75,12 +76,19 @@ namespace SELVEREN.GnssNav.Core
 
         private void ExportToCsv(string filepath)
         {
-            IList<IGeoFeature> features = GetFeatures();
+            var opened = new List<GeoFeatureFileProxy>();
+            IList<IGeoFeature> features = GetFeatures(opened);
             App.Logger.Debug(string.Format("Found {0} items to export", features.Count));
             GeoFeatureHelper<IGeoFeature>.ToCsv(features, filepath);
+
+            // Files opened for the export are closed once it is written.
+            foreach (var proxy in opened)
+            {
+                proxy.Close();
+            }
         }
 
-        private IList<IGeoFeature> GetFeatures()
+        private IList<IGeoFeature> GetFeatures(IList<GeoFeatureFileProxy> opened)
         {
             var features = new List<IGeoFeature>();
 
@@ -88,7 +96,7 @@ namespace SELVEREN.GnssNav.Core
 
             foreach (var subDir in Directories)
             {
-                var dirFeats = subDir.GetFeatures();
+                var dirFeats = subDir.GetFeatures(opened);
                 features.AddRange(dirFeats);
             }
 
@@ -96,19 +104,13 @@ namespace SELVEREN.GnssNav.Core
 
             foreach (var proxy in Files)
             {
-                var wasOpened = false;
                 if (proxy.Type == null)
                 {
                     proxy.Open();
-                    wasOpened = true;
+                    opened.Add(proxy);
                 }
                 
                 if(proxy.Features != null) features.AddRange(proxy.Features);
-
-                if (wasOpened)
-                {
-                    proxy.Close();
-                }
             }
 
             return features;

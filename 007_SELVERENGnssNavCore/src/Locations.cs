@@ -30,8 +30,8 @@ namespace SELVEREN.GnssNav.Core
 		public static readonly string ScratchTrack = Path.Combine(Settings, "scratchTrack.sqlite");
 		public static readonly string EmulatorSettings = Path.Combine(Settings, "emu.json");
 
-		public static readonly string PointCollectedSound = Path.Combine(Assembly.GetExecutingAssembly().GetDirectory(), @"Sounds\CollectPoint.wav");
-		public static readonly string WaypointArrivalSound = Path.Combine(Assembly.GetExecutingAssembly().GetDirectory(), @"Sounds\WaypointArrival.wav");
+		public static readonly string PointCollectedSound = Path.Combine(Assembly.GetExecutingAssembly().GetDirectory(), "Sounds", "CollectPoint.wav");
+		public static readonly string WaypointArrivalSound = Path.Combine(Assembly.GetExecutingAssembly().GetDirectory(), "Sounds", "WaypointArrival.wav");
 
 		public static string ToFileSafeString(this string name, char replacement)
 		{

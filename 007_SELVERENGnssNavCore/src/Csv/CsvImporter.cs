@@ -138,6 +138,11 @@ namespace SELVEREN.GnssNav.Core.Csv
                         finished = true;
                     }
                 }
+                else if (data.Count > playload.Header.Count)
+                {
+                    // A row wider than the header is reported like a bad row, and the rest is read on.
+                    errors.Add(new CsvParseError(new List<int> { _currentRowCount }, string.Join(ListSeperator, data.ToArray()), "The row has more fields than the header"));
+                }
                 else
                 {
                     playload.AddData(data);
@@ -191,7 +196,7 @@ namespace SELVEREN.GnssNav.Core.Csv
             }
 
             _currentRowCount++;
-            var header = _splitterRegex.Split(line).ToList();
+            var header = _splitterRegex.Split(line).Select(Unquote).ToList();
 
             NotifyProgressChanged(_currentRowCount, _totalRowCount);
 
@@ -252,20 +257,7 @@ namespace SELVEREN.GnssNav.Core.Csv
                     var outputData = new List<string>();
                     foreach (var inputData in parsedData)
                     {
-                        string value;
-                        if (inputData.Length > 0 && inputData[0] == '"' && inputData[inputData.Length - 1] == '"')
-                        {
-                            // remove opening/closing quotes
-                            value = inputData.Substring(1, inputData.Length - 2);
-                        }
-                        else
-                        {
-                            value = inputData;
-                        }
-
-                        // unescape double quotes
-                        value = value.Replace(DOUBLE_DOUBLE_QUOTE, DOUBLE_QUOTE.ToString());
-                        outputData.Add(value);
+                        outputData.Add(Unquote(inputData));
                     }
 
                     NotifyProgressChanged(_currentRowCount, _totalRowCount);
@@ -305,6 +297,23 @@ namespace SELVEREN.GnssNav.Core.Csv
         #endregion
 
         #region Helper methods
+
+        private static string Unquote(string inputData)
+        {
+            string value;
+            if (inputData.Length > 0 && inputData[0] == '"' && inputData[inputData.Length - 1] == '"')
+            {
+                // remove opening/closing quotes
+                value = inputData.Substring(1, inputData.Length - 2);
+            }
+            else
+            {
+                value = inputData;
+            }
+
+            // unescape double quotes
+            return value.Replace(DOUBLE_DOUBLE_QUOTE, DOUBLE_QUOTE.ToString());
+        }
 
         /// <summary>
         /// Only the last quote is examined. With a comma, a,"b,c is incomplete because its last

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SELVEREN.Common.Collections;
 namespace SELVEREN.GnssNav.Core.Csv
 {
     public delegate bool LazyCsvProvider(out IList<string> data);

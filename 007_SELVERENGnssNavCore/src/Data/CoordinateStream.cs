@@ -19,7 +19,6 @@ namespace SELVEREN.GnssNav.Core.Data
     using System.Threading;
     using System.Threading.Tasks;
 
-    using SELVEREN.Common.Mobile;
     using SELVEREN.GIS.Positioning;
     using SELVEREN.GnssNav.Core.Csv;
 

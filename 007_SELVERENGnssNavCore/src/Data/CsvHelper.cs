@@ -88,7 +88,7 @@ namespace SELVEREN.GnssNav.Core.Data
                         if (!foundAndKnown.Contains(CsvHeaders.Longitude))
                         {
 
-                            if ((lHeader.Contains("LNG") && lHeader[0] == 'L') || lHeader.Contains("LONG"))
+                            if (((lHeader.Contains("LNG") || lHeader.StartsWith("LON")) && lHeader[0] == 'L') || lHeader.Contains("LONG"))
                             {
                                 foundAndKnown.Add(CsvHeaders.Longitude);
                                 continue;

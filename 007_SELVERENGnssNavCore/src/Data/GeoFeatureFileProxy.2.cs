@@ -35,5 +35,24 @@ namespace SELVEREN.GnssNav.Core.Data
         {
             return ExtractFeatures(Path.Combine(Path.GetDirectoryName(OriginalFilepath), Filename));
         }
+
+        /// <summary>
+        /// Saves each feature of the file to its own file, in the file's format, in the given directory.
+        /// </summary>
+        public override string ExtractFeatures(string extractToPath)
+        {
+            if (!Type.HasValue) Open();
+            if (Contents == null) return null;
+
+            var format = GeoFeatureDirectory.GetFormatFromFilepath(OriginalFilepath);
+            foreach (var feature in Contents)
+            {
+                feature.Save(feature.CreateFilepath(extractToPath, false, format), false);
+            }
+
+            Extracted = true;
+            ExtractionDirectory = extractToPath;
+            return extractToPath;
+        }
     }
 }

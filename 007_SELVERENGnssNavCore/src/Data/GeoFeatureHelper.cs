@@ -88,15 +88,20 @@ namespace SELVEREN.GnssNav.Core.Data
         
         public string CreateFilepath()
         {
+            return CreateFilepath(GetDirectory());
+        }
+
+        private string GetDirectory()
+        {
             switch (_feature.Type)
             {
-                case SELVEREN.GIS.Geometry.GeometryType.Waypoint2d:
-                case SELVEREN.GIS.Geometry.GeometryType.Waypoint3d:
-                    return CreateFilepath(Locations.Waypoints);
+                case SELVEREN.GIS.Geometry.GeometryType.Point2D:
+                case SELVEREN.GIS.Geometry.GeometryType.Point3D:
+                    return Locations.Waypoints;
 
-                case SELVEREN.GIS.Geometry.GeometryType.Track2d:
-                case SELVEREN.GIS.Geometry.GeometryType.Track3d:
-                    return CreateFilepath(Locations.Tracks);
+                case SELVEREN.GIS.Geometry.GeometryType.Line2D:
+                case SELVEREN.GIS.Geometry.GeometryType.Line3D:
+                    return Locations.Tracks;
 
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -105,7 +110,7 @@ namespace SELVEREN.GnssNav.Core.Data
 
 	    public string CreateFilepath(GeoFeatureFormat format)
 	    {
-		    return CreateFilepath(Locations.Tracks, true, format);
+		    return CreateFilepath(GetDirectory(), true, format);
 	    }
 
 	    public string CreateFilepath(string directoryPath, bool useExisting, GeoFeatureFormat format)
@@ -137,8 +142,8 @@ namespace SELVEREN.GnssNav.Core.Data
 			}
 			else
 			{
-				if (_feature.Type == SELVEREN.GIS.Geometry.GeometryType.Track2d ||
-				    _feature.Type == SELVEREN.GIS.Geometry.GeometryType.Track3d)
+				if (_feature.Type == SELVEREN.GIS.Geometry.GeometryType.Line2D ||
+				    _feature.Type == SELVEREN.GIS.Geometry.GeometryType.Line3D)
 				{
 					outputFile = Path.Combine(directoryPath,
 				    AppSettings.Default.TrackSettings.Prefix + " " + AppSettings.Default.TrackSettings.CurrentIncrementValue +
@@ -223,6 +228,12 @@ namespace SELVEREN.GnssNav.Core.Data
             if (ext == ".csv")
             {
                 _feature.ToCsv(filepath, overwrite);
+            }
+            else if (ext == GeoFeatureDirectory.KMZ_EXTENSION)
+            {
+                var parser = new SharpKml.Base.Parser();
+                parser.ParseString(_feature.ToKml(), false);
+                SharpKml.Engine.KmzFile.Create(SharpKml.Engine.KmlFile.Create(parser.Root, true)).Save(filepath);
             }
             else
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SELVEREN.Common.Data;
 using SELVEREN.GIS.Positioning;
-using SELVEREN.GnssNav.Core.Positioning;
 
 namespace SELVEREN.GnssNav.Core.Data
 {

@@ -144,8 +144,37 @@ namespace SELVEREN.GnssNav.Core.Data
 
         protected override SharpKml.Dom.Feature ToKmlFeature()
         {
-            App.Logger.Error("TOKMLFEATURE not implemented on lazy proxy");
-            return null;
+            var wasOpened = !Type.HasValue;
+            if (wasOpened) Open();
+            if (Contents == null || Contents.Length == 0) return null;
+
+            var tracks = Contents.OfType<Track>().ToArray();
+            var feature = tracks.Length > 0
+                ? Track.ToKmlFeature(Filename, tracks, TrackProxy.ExportType)
+                : Waypoint.ToKmlFeature(Filename, Contents.OfType<Waypoint>().ToArray());
+            if (wasOpened) Close();
+            return feature;
+        }
+
+        public override GnssPosition GetFirstOrDefault()
+        {
+            var first = Contents != null ? Contents.FirstOrDefault() : null;
+            var track = first as Track;
+            if (track != null) return track.Count > 0 ? track.First : null;
+            return first as GnssPosition;
+        }
+
+        public override INavigationProvider GetNavigationProvider(NavigationStartPoint startPoint)
+        {
+            if (Contents == null || Contents.Length == 0) return null;
+
+            var track = Contents[0] as Track;
+            if (track != null) return track.GetNavigationProvider(startPoint);
+
+            var waypoints = Contents.OfType<Waypoint>().ToArray();
+            return waypoints.Length == 1
+                ? (INavigationProvider)new SingleWaypointNavigationProvider(waypoints[0])
+                : new MultiWaypointNavigationProvider(waypoints.Cast<Point3D>().ToList());
         }
 
         public override void Open(bool quickOpen)

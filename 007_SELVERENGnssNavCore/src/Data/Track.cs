@@ -1214,7 +1214,7 @@ namespace SELVEREN.GnssNav.Core.Data
         {
             get
             {
-                return GeometryType.Track;
+                return GeometryType.Line3D;
             }
         }
         
@@ -2777,11 +2777,11 @@ namespace SELVEREN.GnssNav.Core.Data
             if (singleTrack)
             {
                 // Create cache dir
-                var cachePath = Locations.GetCachePath(Path.GetFileName(filepath), FileIntegrity.GetFileHash(filepath));
+                var cachePath = Locations.GetCachePath(Path.GetFileNameWithoutExtension(filepath), FileIntegrity.GetFileHash(filepath));
 
                 IPositionStream stream;
-                // The stream's cache path is named from the file name including its extension and
-                // a freshly computed content hash.
+                // The stream's cache path is named as GetCachedTrack looks it up, from the file name
+                // without extension and a freshly computed content hash.
                 PositionStreamProvider.CreateStream(cachePath, out stream);
 
                 var track = new Track(stream);

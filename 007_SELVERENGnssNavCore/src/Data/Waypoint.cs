@@ -169,9 +169,9 @@ namespace SELVEREN.GnssNav.Core.Data
             }
 
             Placemark placemark;
-            // The id is the fixed prefix plus the static WaypointIndex, so it depends on whatever
-            // that shared value holds at the time of the call.
-            placemark = new Placemark { Name = Name, Id = WAYPOINT_ID + WaypointIndex };
+            // The id is the fixed prefix plus the static WaypointIndex, which then advances, so
+            // placemarks written one after another get distinct ids.
+            placemark = new Placemark { Name = Name, Id = WAYPOINT_ID + WaypointIndex++ };
 
             // A description element is written only when one exists, and the reader reads it back
             // only when present, so a null description stays null across a round trip.
@@ -1145,7 +1145,7 @@ namespace SELVEREN.GnssNav.Core.Data
         /// <summary>
         /// Waypoints always report point geometry.
         /// </summary>
-        public GeometryType Type { get { return GeometryType.Point; }}
+        public GeometryType Type { get { return GeometryType.Point3D; }}
 
         /// <summary>
         /// FromFile sets this for KML imports and InitializeFromWaypoint copies it; Move, Delete

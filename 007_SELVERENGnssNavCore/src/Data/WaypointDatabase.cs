@@ -246,7 +246,7 @@ namespace SELVEREN.GnssNav.Core.Data
 						}
 					}
 				}
-			else if (_last == null)
+			else if (position != null)
 				_last = position;
 		}
 

@@ -1,12 +1,9 @@
-using SELVEREN.Common.Interfaces;
 
 using System;
 using System.IO;
 using System.Threading.Tasks;
 
-using SELVEREN.GIS.Extensions;
 using SELVEREN.GnssNav.Core.Data;
-using SELVEREN.GnssNav.Core.Units;
 using Newtonsoft.Json;
 
 namespace SELVEREN.GnssNav.Core.Settings
@@ -245,6 +242,7 @@ namespace SELVEREN.GnssNav.Core.Settings
 
 					if (settings != null && settings.TrackSettings != null && settings.WaypointSettings != null)
 					{
+						settings._filepath = filepath;
 						App.Logger.Info("Loaded settings from file");
 
                         if (AppSettingsMigrationManager.CanMigrate(settings)) {

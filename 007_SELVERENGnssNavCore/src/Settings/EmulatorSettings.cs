@@ -23,7 +23,7 @@ namespace SELVEREN.GnssNav.Core.Settings
 		/// <summary>
 		/// Initializes a new instance of the <see cref="EmulatorSettings"/> class.
 		/// </summary>
-		public EmulatorSettings() { }
+		public EmulatorSettings() : this(Locations.EmulatorSettings) { }
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="EmulatorSettings"/> class.

@@ -87,8 +87,8 @@ namespace SELVEREN.GnssNav.Core.Settings
             return
                 new Dictionary<FixQuality, double>
                     {
-                        {FixQuality.Estimated, 2},
-                        {FixQuality.Fix, 2}
+                        {FixQuality.GPS, 2},
+                        {FixQuality.DGPS, 2}
                     };
         }
 
@@ -112,7 +112,7 @@ namespace SELVEREN.GnssNav.Core.Settings
                                          TroposphericEffects = 0.5,
                                          ReceiverNoise = 1
                                      };
-            result.Add(FixQuality.Estimated, singleSettings);
+            result.Add(FixQuality.GPS, singleSettings);
             var differentialSettings = new GnssErrorSourceSettings
                                            {
                                                IonosphericEffect = 0.4,
@@ -122,7 +122,7 @@ namespace SELVEREN.GnssNav.Core.Settings
                                                TroposphericEffects = 0.2,
                                                ReceiverNoise = 1
                                            };
-            result.Add(FixQuality.Fix, differentialSettings);
+            result.Add(FixQuality.DGPS, differentialSettings);
             return result;
         }
 
