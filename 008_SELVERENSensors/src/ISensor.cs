@@ -1,6 +1,5 @@
 /*
- * The sensor contracts: every sensor polls at an update interval and is disposed when no longer read; a
- * compass gives its best heading in degrees, or null when it has none.
+ * The sensor contract: every sensor polls at an update interval and is disposed when no longer read.
  */
 using System;
 
@@ -9,10 +8,5 @@ namespace SELVEREN.Sensors
     public interface ISensor : IDisposable
     {
         int UpdateInterval { get; set; }
-    }
-
-    public interface ICompass : ISensor
-    {
-        double? BestHeading { get; }
     }
 }
