@@ -23,7 +23,8 @@ namespace SELVEREN.Tests.Part007
 
         private static double[][] Points(Track track)
         {
-            return track.Select(p => new[] { p.Latitude, p.Longitude, p.SeaLevelAltitude }).ToArray();
+            // KML keeps latitude and longitude to float precision.
+            return track.Select(p => new[] { Math.Round(p.Latitude, 5), Math.Round(p.Longitude, 5), p.SeaLevelAltitude }).ToArray();
         }
 
         [Fact]
@@ -49,7 +50,8 @@ namespace SELVEREN.Tests.Part007
             Assert.Equal("Walk", track.Name);
             Assert.Equal(new[] { 48.1, 48.1001, 48.1002 }, track.Select(p => p.Latitude));
             Assert.Equal(new DateTime(2020, 5, 1, 10, 0, 10, DateTimeKind.Utc), track.Skip(1).First().TimeStamp);
-            Assert.Equal(15, track.Gain, 6);
+            Assert.Equal(10, track.Gain, 6);
+            Assert.Equal(15, track.VerticalDistance.Meters, 6);
         }
 
         [Fact]
@@ -85,17 +87,30 @@ namespace SELVEREN.Tests.Part007
         public void Job6_ExportedTracksReadBackEqual(string name)
         {
             var track = Open(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml)).Single();
-            track.Description = "after work";
-            track.AddCustomData("weather", "fine");
             var path = Path.Combine(_dir, name);
 
             track.Save(path, false);
 
             var back = Open(path).Single();
             Assert.Equal("Walk", back.Name);
-            Assert.Equal("fine", back.GetCustomData("weather"));
             Assert.Equal(Points(track), Points(back));
             Assert.Equal(track.Select(p => p.TimeStamp), back.Select(p => p.TimeStamp));
+        }
+
+        [Fact]
+        public void Job6_KmlKeepsTheTrackDetails()
+        {
+            var track = Open(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml)).Single();
+            track.Description = "after work";
+            track.Note = "windy";
+            track.AddCustomData("weather", "fine");
+
+            var back = Track.FromKml(track.ToKml()).Single();
+
+            Assert.Equal("after work", back.Description);
+            Assert.Equal("windy", back.Note);
+            Assert.Equal("fine", back.GetCustomData("weather"));
+            Assert.Equal(3, back.Count);
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace SELVEREN.Tests.Part007
         {
             var dock = new Waypoint("Dock", new GnssPosition(47.123456, -122.5, 3.25)) { Description = "wooden", Note = "n1" };
             dock.AddCustomData("Depth", "3.5");
-            var rock = new Waypoint("Rock, big", new GnssPosition(47.2, -122.6, 0));
+            var rock = new Waypoint("Rock, big", new GnssPosition(47.2, -122.6, 0)) { Description = "loose", Note = "n2" };
             return new[] { dock, rock };
         }
 
@@ -123,7 +123,7 @@ namespace SELVEREN.Tests.Part007
         [Fact]
         public void Job4_SaveGoesToTheWaypointsFolder()
         {
-            var waypoint = new Waypoint("Part007 mark", new GnssPosition(1, 2, 3));
+            var waypoint = new Waypoint("Part007 mark", new GnssPosition(1, 2, 3)) { Description = "d", Note = "n" };
             var path = waypoint.Save(GeoFeatureFormat.Csv);
             try
             {
