@@ -85,7 +85,7 @@ namespace SELVEREN.Tests.Part007
         [Theory]
         [InlineData(UnitSystem.Metric, 400, "400.0 m", 400)]
         [InlineData(UnitSystem.Metric, 2000, "2.0 km", 2)]
-        [InlineData(UnitSystem.Imperial, 400, "437.4 yd", 437.445)]
+        [InlineData(UnitSystem.Imperial, 400, "437.4 yd", 437.4453)]
         [InlineData(UnitSystem.Imperial, 100, "328.1 ft", 328.084)]
         [InlineData(UnitSystem.Imperial, 2000, "1.2 mi", 1.24274)]
         public void Job2_DistancesFollowTheUnitSystem(UnitSystem units, double meters, string text, double value)
