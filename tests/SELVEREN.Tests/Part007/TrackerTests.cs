@@ -1,10 +1,17 @@
 extern alias lib;
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using lib::SELVEREN.Common.Logging;
 using lib::SELVEREN.GIS.Devices;
 using lib::SELVEREN.GIS.Positioning;
 using lib::SELVEREN.GnssNav.Core.Data;
 using lib::SELVEREN.GnssNav.Core.Settings;
+using Ninject;
+using SELVEREN.GnssNav;
+using SELVEREN.Tests.Receivers;
 using Xunit;
 using LibTask = lib::System.Threading.Tasks.Task;
 
@@ -45,7 +52,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job10_TrackerRecordsTheWantedPositions()
+        public void TrackerDropsPositionsTooSoonTooNearOrTooImprecise()
         {
             IPositionStream stream;
             Track.PositionStreamProvider.CreateStream(Path.Combine(_dir, "live.sqlite"), out stream);
@@ -92,6 +99,53 @@ namespace SELVEREN.Tests.Part007
             Assert.Null(tracker.MinimumDistance);
             Assert.Equal(2, track.Count);
             track.Close();
+        }
+
+        private static string Nmea(string body)
+        {
+            var sum = body.Aggregate(0, (x, c) => x ^ c);
+            return "$" + body + "*" + sum.ToString("X2") + "\r\n";
+        }
+
+        [Fact]
+        public void Job10_TrackIsRecordedFromALiveReceiver()
+        {
+            // Epoch 2 stands where epoch 1 stood and epoch 4 has a PDOP of 9; the file loops.
+            var north = new[] { 0, 1, 1, 2, 3, 4 };
+            var nmea = new StringBuilder();
+            for (var i = 0; i < north.Length; i++)
+            {
+                nmea.Append(Nmea(string.Format("GPGGA,12000{0}.00,4807.{1:0000},N,01131.0000,E,1,06,1.0,545.4,M,46.9,M,,", i, 380 + 60 * north[i])));
+                nmea.Append(Nmea("GPGSA,A,3,04,05,09,12,24,25,,,,,,," + (i == 4 ? "9.0" : "1.8") + ",1.0,1.5"));
+            }
+            var nmeaFile = Core007.Write(_dir, "walk.nmea", nmea.ToString());
+
+            using (var rig = new ReceiverRig().WithDevice(nmeaFile, "--nmea-only"))
+            {
+                var kernel = new StandardKernel();
+                kernel.Bind<ILogger>().ToConstant(ReceiverRig.Logger);
+                var host = new GnssReceiverHost(new KernelServiceProvider(kernel), ReceiverRig.Logger);
+                host.UpdateDataProvider(rig.Provider(4800));
+                Assert.True(host.DetectReceiverType());
+
+                IPositionStream stream;
+                Track.PositionStreamProvider.CreateStream(Path.Combine(_dir, "live.sqlite"), out stream);
+                var track = new Track(stream);
+                var tracker = new GnssPositionTracker(host.Current, track);
+                var settings = new AppSettings(Path.Combine(_dir, "s.json"));
+                settings.TrackSettings.TimeLimited = false;
+                settings.TrackSettings.ConfigureTracker(tracker);
+                settings.GnssSettings.ConfigureTracker(tracker);
+                tracker.Start();
+                Assert.True(ReceiverRig.WaitFor(() => track.Count >= 6, 8000));
+                tracker.Stop();
+                host.Current.Disable();
+
+                var kept = track.ToList();
+                Assert.All(kept, p => Assert.Equal(1.8, p.Accuracy.PositionalDilution));
+                Assert.All(kept.Skip(1).Zip(kept, (p, before) => p.Latitude - before.Latitude), step => Assert.NotEqual(0, step, 6));
+                track.Close();
+            }
         }
     }
 }
