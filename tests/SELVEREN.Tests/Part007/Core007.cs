@@ -1,8 +1,10 @@
 extern alias lib;
 using System;
 using System.IO;
+using System.Linq;
 using lib::SELVEREN.GnssNav.Core;
 using lib::SELVEREN.GnssNav.Core.Settings;
+using Xunit;
 
 namespace SELVEREN.Tests.Part007
 {
@@ -68,6 +70,28 @@ namespace SELVEREN.Tests.Part007
             var path = Path.Combine(dir, name);
             File.WriteAllText(path, text);
             return path;
+        }
+    }
+
+    [CollectionDefinition("Part007")]
+    public class Part007Collection : ICollectionFixture<Part007Files>
+    {
+    }
+
+    /// <summary>Removes what the tests leave: their folder and the track caches they made.</summary>
+    public sealed class Part007Files : IDisposable
+    {
+        private readonly string[] _caches = Caches();
+
+        private static string[] Caches()
+        {
+            return Directory.Exists(Locations.CacheDirectory) ? Directory.GetFiles(Locations.CacheDirectory) : new string[0];
+        }
+
+        public void Dispose()
+        {
+            foreach (var cache in Caches().Except(_caches)) File.Delete(cache);
+            Directory.Delete(Core007.Root, true);
         }
     }
 }
