@@ -76,7 +76,7 @@ namespace System.Power
 
         /// <summary>
         /// Keeps only bits 16 to 23 of the flags and casts that value to PowerState. For example,
-        /// 0x00120001 becomes 0x00120000. If none of those bits are set, the result is Undefined.
+        /// 0x00120001 becomes 0x00120000. If none of those bits are set, the result is Unknown.
         /// </summary>
         private static PowerState GetPowerState(uint flag)
         {

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Serialization;
 using lib::SELVEREN.Common.Licensing;
 using lib::SELVEREN.Common.Web;
+using LicenseServerStandIn;
 using Xunit;
 
 namespace SELVEREN.Tests.Part005

@@ -145,7 +145,6 @@ namespace SELVEREN.Tests.Receivers
             var log = (Logger)log4net.LogManager.GetLogger("Receivers").Logger;
             log.AddAppender(saves);
             log.Repository.Configured = true;
-            var store = Path.GetTempFileName();
             using (var rig = new ReceiverRig().WithDevice())
             using (var host = rig.Host())
             {
@@ -163,7 +162,7 @@ namespace SELVEREN.Tests.Receivers
                 precision.PrecisionParameter.Value = 7;
                 precision.Save(receiver);
                 receiver.SbasCorrectionMode = SBAS.WAAS;
-                receiver.Save(new FileSettingStore(store));
+                receiver.Save(new MemorySettingStore());
 
                 Assert.Contains(saves.GetEvents(), e => e.RenderedMessage == "Saved complete on Hemisphere Receiver with result:True");
                 mask.Refresh(receiver);
@@ -173,7 +172,6 @@ namespace SELVEREN.Tests.Receivers
                 Assert.Equal(SBAS.WAAS, receiver.SbasCorrectionMode);
             }
             log.RemoveAppender(saves);
-            File.Delete(store);
         }
 
         [Fact]

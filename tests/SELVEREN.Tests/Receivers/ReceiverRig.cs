@@ -8,6 +8,7 @@ using lib::SELVEREN.Common.Core;
 using lib::SELVEREN.Common.IO.Ports;
 using lib::SELVEREN.Common.Logging;
 using lib::SELVEREN.GIS.Devices;
+using lib::SELVEREN.GIS.Devices.Configurations;
 using lib::SELVEREN.GIS.Devices.Hemisphere;
 using log4net;
 using Ninject;
@@ -100,5 +101,16 @@ namespace SELVEREN.Tests.Receivers
             }
             return true;
         }
+    }
+
+    /// <summary>The store a caller of IGnssReceiver.Save hands in: named values in memory.</summary>
+    sealed class MemorySettingStore : ISettingStore
+    {
+        readonly System.Collections.Generic.Dictionary<string, object> _values = new System.Collections.Generic.Dictionary<string, object>();
+
+        public void Save(string setting, string value) => _values[setting] = value;
+        public void Save(string setting, object value) => _values[setting] = value;
+        public string Get(string setting) => Get<string>(setting);
+        public T Get<T>(string setting) => _values.TryGetValue(setting, out var value) ? (T)value : default(T);
     }
 }

@@ -1,8 +1,10 @@
 /*
- * Stand-in for the licence server, for tests: an HTTP listener on 127.0.0.1 that answers every
+ * Stand-in for the licence server (see README): an HTTP listener on 127.0.0.1 that answers every
  * request with the server's refusal "serial number not registered" (<error><errorcode>4</errorcode>).
- * It keeps each request line and body. UseAsProxy makes HttpWebRequest send every request here
- * (the setting WebRequest.DefaultWebProxy), so LicenseServer's named URLs are never contacted.
+ * It never answers with a licence. It keeps each request line and body. A caller reaches it through
+ * the proxy setting (WebRequest.DefaultWebProxy; UseAsProxy sets it in this process), so
+ * LicenseServer's named URLs are never contacted.
+ * Usage: LicenseServer.exe [port]   (prints its URL, then each request)
  */
 using System;
 using System.Collections.Generic;
@@ -12,24 +14,27 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-namespace SELVEREN.Tests.Part005
+namespace LicenseServerStandIn
 {
     public sealed class RefusingLicenseServer : IDisposable
     {
         public const string Refusal = "<error><errorcode>4</errorcode></error>";
 
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener _listener;
         private readonly Thread _thread;
         private IWebProxy _previousProxy;
 
-        public RefusingLicenseServer()
+        public RefusingLicenseServer(int port = 0)
         {
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             _thread = new Thread(Serve) { IsBackground = true };
             _thread.Start();
         }
 
         public List<string> Requests { get; } = new List<string>();
+
+        public Action<string> RequestReceived { get; set; }
 
         public Uri Url => new Uri("http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/");
 
@@ -76,10 +81,13 @@ namespace SELVEREN.Tests.Part005
                             read += reader.Read(body, read, length - read);
                         }
 
+                        string request = requestLine + "\n" + new string(body);
                         lock (Requests)
                         {
-                            Requests.Add(requestLine + "\n" + new string(body));
+                            Requests.Add(request);
                         }
+
+                        RequestReceived?.Invoke(request);
 
                         byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " +
                                                                Refusal.Length + "\r\nConnection: close\r\n\r\n" + Refusal);
@@ -93,6 +101,17 @@ namespace SELVEREN.Tests.Part005
             catch (ObjectDisposedException)
             {
             }
+        }
+    }
+
+    internal static class Program
+    {
+        private static void Main(string[] args)
+        {
+            var server = new RefusingLicenseServer(args.Length > 0 ? int.Parse(args[0]) : 0);
+            server.RequestReceived = request => Console.WriteLine(request + "\n-> refused");
+            Console.WriteLine("Licence server stand-in on " + server.Url + ", refusing every request");
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }

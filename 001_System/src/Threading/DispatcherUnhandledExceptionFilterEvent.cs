@@ -1,0 +1,5 @@
+namespace System.Threading
+{
+    public delegate void DispatcherUnhandledExceptionFilterEventHandler(Object sender,
+                                                                        DispatcherUnhandledExceptionFilterEventArgs e);
+}
