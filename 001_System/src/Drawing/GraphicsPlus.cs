@@ -94,10 +94,9 @@ namespace System.Drawing
 			{
 				if (_transform == null)
 				{
-					IntPtr matrixHandle;
-					ThrowIfStatusError(NativeMethods.GdipGetWorldTransform(_graphicsHandle, out matrixHandle), "Could not get world transform.");
-					if (matrixHandle != IntPtr.Zero)
-						_transform = new Matrix(matrixHandle);
+					var matrix = new Matrix();
+					ThrowIfStatusError(NativeMethods.GdipGetWorldTransform(_graphicsHandle, matrix.MatrixHandle), "Could not get world transform.");
+					_transform = matrix;
 				}
 				return _transform;
 			}

@@ -75,6 +75,24 @@ namespace SELVEREN.Tests.Part001
         }
 
         [Fact]
+        public void AZeroTimeoutTriesToAddOnce()
+        {
+            var queue = NewQueue();
+            Assert.True(queue.TryAdd(5, 0));
+            Assert.Equal(5, queue.Take());
+        }
+
+        [Fact]
+        public void StackCopyToAnArrayLeavesTheSlotsAroundTheItems()
+        {
+            var stack = new ConcurrentStack();
+            for (var i = 1; i <= 3; i++) stack.Push(i);
+            System.Array target = new[] { 9, 9, 9, 9, 9 };
+            stack.CopyTo(target, 1);
+            Assert.Equal(new[] { 9, 3, 2, 1, 9 }, target);
+        }
+
+        [Fact]
         public void ObserversHearEachValueUntilTheyUnsubscribeAndCompletionOnce()
         {
             var list = new ObserverList();

@@ -106,6 +106,13 @@ namespace SELVEREN.Tests.Part001
             DisposableExtensions.DisposeIfNotNull(null);
         }
 
+        [Fact]
+        public void AStringIsHandedOverAsABstr()
+        {
+            using (var text = new lib::System.Runtime.InteropServices.PointerToObject<string>("abc"))
+                Assert.Equal("abc", Marshal.PtrToStringBSTR(text.Pointer));
+        }
+
         public enum Access { Read, Write }
 
         [Guid("036DD438-D968-4454-849C-271C86A3E8B4")]

@@ -70,6 +70,25 @@ namespace SELVEREN.Tests.Part001
         }
 
         [Fact]
+        public void TheTransformReadBackHoldsTheGraphicsRotation()
+        {
+            using (var bitmap = new Bitmap(100, 100))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                using (var plus = GraphicsPlus.FromGraphics(graphics))
+                using (var brush = new SolidBrushPlus(Color.Red))
+                {
+                    plus.RotateTransform(90);
+                    using (var turned = plus.Transform)
+                        plus.Transform = turned;
+                    plus.FillRectangle(brush, new Rectangle(80, -35, 10, 10));
+                }
+
+                Assert.True(IsColor(bitmap.GetPixel(30, 85), Color.Red));
+            }
+        }
+
+        [Fact]
         public void SmoothingModesReachGdiPlusAsItsOwnValues()
         {
             using (var bitmap = new Bitmap(4, 4))

@@ -123,5 +123,18 @@ namespace SELVEREN.Tests.Part001
             Assert.True(blocked.Wait(5000));
             Assert.Throws<System.InvalidOperationException>(() => blocked.Start());
         }
+
+        [Fact]
+        public void BothAttachedChildrenEndBeforeTheirParent()
+        {
+            var second = false;
+            var parent = Task.Run(() =>
+            {
+                new Task(() => { }, TaskCreationOptions.AttachedToParent).Start();
+                new Task(() => { Thread.Sleep(200); second = true; }, TaskCreationOptions.AttachedToParent).Start();
+            });
+            Assert.True(parent.Wait(5000));
+            Assert.True(second);
+        }
     }
 }

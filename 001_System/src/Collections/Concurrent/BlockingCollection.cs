@@ -339,7 +339,7 @@ namespace System.Collections.Concurrent
         public bool TryAdd([NotNull] T item, int timeout)
         {
             var done = false;
-            for (var spun = 0; !done && spun < timeout; spun += 20)
+            for (var spun = 0; !done && (spun == 0 || spun < timeout); spun += 20)
             {
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();

@@ -57,12 +57,8 @@ namespace System.Collections.Concurrent
             T[] toCopy;
             lock (SyncRoot)
             {
-                // The copy goes through a buffer sized to the whole target. With a target of
-                // length 5 and index 1, three stack items fill buffer slots 1 to 3, and then all
-                // five slots, defaults included, are copied over the target.
-                toCopy = new T[array.Length];
-                _stack.CopyTo(toCopy, index);
-                Array.Copy(toCopy, array, array.Length);
+                toCopy = _stack.ToArray();
+                Array.Copy(toCopy, 0, array, index, toCopy.Length);
             }
         }
 

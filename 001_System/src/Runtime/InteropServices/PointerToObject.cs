@@ -37,13 +37,13 @@ namespace System.Runtime.InteropServices
                         return IntPtr.Zero;
                     }
 
-                    _pointer = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(T)));
                     if (_value is string s)
                     {
                         _pointer = Marshal.StringToBSTR(s);
                     }
                     else
                     {
+                        _pointer = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(T)));
                         Marshal.StructureToPtr(_value, _pointer, false);
                     }
 

@@ -498,7 +498,7 @@ namespace SELVEREN.CFX
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipGetWorldTransform(
       IntPtr graphics,
-      out IntPtr matrix);
+      IntPtr matrix);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipLoadImageFromFile(

@@ -62,6 +62,7 @@ namespace System.Threading.Tasks
         {
             bool result = false;
             Exception ex = null;
+            var previous = Task.Current;
             try
             {
                 lock (Task.InternalCurrentTasks)
@@ -96,7 +97,10 @@ namespace System.Threading.Tasks
                     task.Dispose();
                 }
                 lock (Task.InternalCurrentTasks)
-                    Task.InternalCurrentTasks.TryRemove(Thread.CurrentThread.ManagedThreadId);
+                    if (previous != null)
+                        Task.InternalCurrentTasks.Override(Thread.CurrentThread.ManagedThreadId, previous);
+                    else
+                        Task.InternalCurrentTasks.TryRemove(Thread.CurrentThread.ManagedThreadId);
             }
             return result;
         }
