@@ -218,7 +218,8 @@ namespace SELVEREN.Common.Csv {
 
         /// <summary>
         /// The closer is quote plus separator and the opener is separator plus quote; both are
-        /// built once and cached. With ",", text",5 is a continuation because it has a closer and
+        /// built once and cached. A quote at the end of the line also closes, as in the last
+        /// column. With ",", text",5 and text" are continuations because they have a closer and
         /// no opener. x,"y",z is not, because its opener at index 1 comes before its closer at
         /// index 4.
         /// </summary>
@@ -227,7 +228,7 @@ namespace SELVEREN.Common.Csv {
                 _fieldCloser = string.Format(FIELD_CLOSER_FORMAT, ListSeperator);
             }
 
-            int endIndex = row.IndexOf(_fieldCloser);
+            int endIndex = (row + ListSeperator).IndexOf(_fieldCloser);
 
             if (endIndex == -1) {
                 return false;

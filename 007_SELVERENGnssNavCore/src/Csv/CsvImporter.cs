@@ -351,9 +351,9 @@ namespace SELVEREN.GnssNav.Core.Csv
         }
 
         /// <summary>
-        /// A continuation must close the open field with a quote followed by the separator, and
-        /// must not open a new quoted field before that point. With a comma, c",d continues a row,
-        /// while x,"y does not.
+        /// A continuation must close the open field with a quote followed by the separator or
+        /// ending the line, and must not open a new quoted field before that point. With a comma,
+        /// c",d and c" continue a row, while x,"y does not.
         /// </summary>
         private bool IsContinuation(string row)
         {
@@ -361,7 +361,7 @@ namespace SELVEREN.GnssNav.Core.Csv
             {
                 _fieldCloser = string.Format(FIELD_CLOSER_FORMAT, ListSeperator);
             }
-            var closerIndex = row.IndexOf(_fieldCloser);
+            var closerIndex = (row + ListSeperator).IndexOf(_fieldCloser);
             if (closerIndex == -1)
             {
                 return false;

@@ -620,7 +620,12 @@ namespace SELVEREN.GnssNav.Core.Data
         public void Save(string filepath, bool overwrite)
         {            
             // The helper chooses the format from the extension of filepath; Move uses this
-            // overload with overwrite set when the track has no file yet.
+            // overload with overwrite set when the track has no file yet, which then takes
+            // filepath as its file so the Saved handler has a path to hash.
+            if (string.IsNullOrEmpty(Filepath))
+            {
+                Filepath = filepath;
+            }
             _featureHelper.Save(filepath, overwrite);
         }
 

@@ -51,6 +51,22 @@ namespace SELVEREN.Tests.Part005
         }
 
         [Fact]
+        public void LineBreakInTheLastColumnReadsBack()
+        {
+            var note = "line one" + System.Environment.NewLine + "line two";
+            var payload = new CsvPayload(new[] { "Name", "Note" });
+            payload.AddData(new[] { "Hut", note });
+            payload.AddData(new[] { "Peak", "" });
+            var stream = new MemoryStream();
+            new CsvExporter(new StreamWriter(stream), ",").ExportCsvPayload(payload);
+
+            var extraction = Import(Encoding.UTF8.GetString(stream.ToArray()).TrimStart('\uFEFF'));
+
+            Assert.Empty(extraction.ParseErrors);
+            Assert.Equal(new[] { note, "" }, extraction.CsvPayload.Data.Select(r => r[1]));
+        }
+
+        [Fact]
         public void UnclosedFieldIsAParseErrorAndEmptyInputIsNull()
         {
             var extraction = Import("A,B\n1,\"open\n2,3\n");

@@ -133,6 +133,24 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
+        public void NewTrackIsMovedToItsFirstFile()
+        {
+            IPositionStream stream;
+            Track.PositionStreamProvider.CreateStream(Path.Combine(_dir, "new.sqlite"), out stream);
+            var track = new Track(stream) { Name = "Commute" };
+            track.AddRange(Enumerable.Range(0, 3).Select(i => new GnssPosition(new DateTime(2020, 5, 1, 8, 0, i, DateTimeKind.Utc), 48.1 + i * 0.0001, 11.5, 500)));
+            var path = Path.Combine(_dir, "Commute.kml");
+
+            track.Move(path);
+
+            Assert.Equal(path, track.Filepath);
+            var back = Open(path).Single();
+            Assert.Equal("Commute", back.Name);
+            Assert.Equal(Points(track), Points(back));
+            Assert.Equal(track.Select(p => p.TimeStamp), back.Select(p => p.TimeStamp));
+        }
+
+        [Fact]
         public void Job6_SaveGoesToTheTracksFolder()
         {
             var track = Open(Core007.Write(_dir, "Part007 walk.kml", Core007.GxTrackKml)).Single();

@@ -99,6 +99,18 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
+        public void Job4_LineBreakInTheLastCsvColumnReadsBack()
+        {
+            var path = Path.Combine(_dir, "notes.csv");
+            Waypoint.ToCsv(path, false, new[] { new Waypoint("Hut", new GnssPosition(1, 2, 3)) { Note = "line one\nline two" }, new Waypoint("Peak", new GnssPosition(4, 5, 6)) });
+
+            var back = Waypoint.FromFile(path);
+
+            Assert.Equal(new[] { "Hut", "Peak" }, back.Select(w => w.Name));
+            Assert.Equal("line one\nline two", back[0].Note);
+        }
+
+        [Fact]
         public void Job4_WaypointIdsAreDistinctInOneFile()
         {
             var kml = Waypoint.ToKml(Sample());
