@@ -393,6 +393,10 @@ namespace SELVEREN.GIS.Positioning
             {
                 roundingPlaces++;
             }
+            // round to the shown fraction first, so that a fraction rounding up carries into the whole units (seconds round half to even, as below)
+            decimal shownUnitsPerDegree = format.Contains("S") ? 3600 : format.Contains("M") ? 60 : 1;
+            if (containsDecimal && !char.IsLower(actualFormat[indexOfDot + 1]))    // a lower case fraction shows significant digits ("G") instead
+                roundableDegrees = System.Math.Round(roundableDegrees * shownUnitsPerDegree, roundingPlaces, shownUnitsPerDegree == 3600 ? MidpointRounding.ToEven : MidpointRounding.AwayFromZero) / shownUnitsPerDegree;
 
             // for rounding, for example 6 decimal like 128.00027E should be rounded to 28 seconds
             bool appendExponent = false;

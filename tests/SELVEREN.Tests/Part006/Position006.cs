@@ -91,6 +91,15 @@ namespace SELVEREN.Tests.Part006
         }
 
         [Fact]
+        public void CarriesAShownFractionThatRoundsUpToAWholeUnit()
+        {
+            var c = CultureInfo.InvariantCulture;
+            Assert.Equal("11.000000°", GnssPosition.ToString(10.9999999, "DD.DDDDDD", c, false));
+            Assert.Equal("13° 0.00000'", GnssPosition.ToString(12.9999999999, "DD MM.MMMMM", c, false));
+            Assert.Equal("60° 0' 0.000\"", GnssPosition.ToString(59.9999999, "DD MM SS.SSS", c, false));
+        }
+
+        [Fact]
         public void RejectsBadFormatsAndText()
         {
             var c = CultureInfo.InvariantCulture;
