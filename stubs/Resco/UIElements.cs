@@ -435,15 +435,15 @@ namespace Resco.UIElements
             get { return base.Checked; }
             set
             {
+                // Unchecks the others first: their change notices must come before this one's.
+                if (value && ParentCollection != null)
+                    foreach (var item in ParentCollection)
+                    {
+                        var other = item as OptionRadioBox;
+                        if (other != null && other != this)
+                            other.Checked = false;
+                    }
                 base.Checked = value;
-                if (!value || ParentCollection == null)
-                    return;
-                foreach (var item in ParentCollection)
-                {
-                    var other = item as OptionRadioBox;
-                    if (other != null && other != this)
-                        other.Checked = false;
-                }
             }
         }
 

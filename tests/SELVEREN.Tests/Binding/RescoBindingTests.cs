@@ -105,6 +105,39 @@ namespace SELVEREN.Tests.Binding
         }
 
         [Fact]
+        public void RadioBoxesBoundToOneStringPropertyCheckOnlyTheViewModelsValue()
+        {
+            Ui.Run(() =>
+            {
+                var vm = new ViewModel { Title = "B" };
+                using (var form = new TestForm())
+                {
+                    var host = new UIElementControl();
+                    form.Controls.Add(host);
+                    var view = new UIOptionView();
+                    host.Elements.Add(view);
+                    var a = new OptionRadioBox();
+                    var b = new OptionRadioBox();
+                    view.Items.Add(a);
+                    view.Items.Add(b);
+                    a.BindValue("Title", "A");
+                    b.BindValue("Title", "B");
+                    form.DataContext = vm;
+                    Assert.True(b.Checked);
+
+                    vm.Title = "A";
+                    Assert.Equal("A", vm.Title);
+                    Assert.True(a.Checked && !b.Checked);
+                    vm.Title = "B";
+                    Assert.True(b.Checked && !a.Checked);
+                    a.Checked = true;
+                    Assert.Equal("A", vm.Title);
+                    Assert.False(b.Checked);
+                }
+            });
+        }
+
+        [Fact]
         public void AdvancedListSelectionFlowsBothWaysAndRowEnteredRunsCommand()
         {
             Ui.Run(() =>
