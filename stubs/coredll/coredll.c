@@ -13,8 +13,8 @@
  *   reset; transitions posted to the message queues that asked for power notifications;
  * - a thread message queue per thread (PostQuitMessage reaches GetMessage); the soft input
  *   panel's changes are posted as WM_SETTINGCHANGE to the queues of this process;
- * - registry change notifications on Mono's file registry (MONO_REGISTRY_PATH, or ~/.mono/registry)
- *   through inotify;
+ * - registry change notifications on Mono's file registry (CurrentUser in ~/.mono/registry, the
+ *   other roots in MONO_REGISTRY_PATH when set) through inotify;
  * - AlphaBlend on the device contexts that Mono's Graphics.GetHdc gives (libgdiplus graphics).
  * What it can't give: window messages of Mono's own forms (they run through Mono's loop, not
  * these queues), the SIP state of other processes, windows other than the SIP button.
@@ -274,6 +274,15 @@ static int try_take(struct handle *h, uint32_t gen, int take)
     return -1;
 }
 
+/* At exit Mono interrupts its background threads and waits for them to leave native code: once the
+ * runtime is shutting down, a wait that would block fails instead, as an interrupted blocking call does. */
+static int shutting_down(void)
+{
+    static int32_t (*is)(void);
+    if (!is) is = (int32_t (*)(void))dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
+    return is && is();
+}
+
 static uint32_t wait_handles(DWORD count, void **list, BOOL all, DWORD ms)
 {
     if (count == 0 || count > 64) return ret(WAIT_FAILED, ERROR_INVALID_PARAMETER);
@@ -299,6 +308,7 @@ static uint32_t wait_handles(DWORD count, void **list, BOOL all, DWORD ms)
         }
         int64_t left = deadline - now_ns();
         if (left <= 0) { result = WAIT_TIMEOUT; break; }
+        if (shutting_down()) { result = WAIT_FAILED; break; }
         gsleep(left > 50000000 ? 50 : left / 1000000 + 1);
     }
     for (DWORD i = 0; i < count; i++) h[i]->st->waiters--;
@@ -530,6 +540,8 @@ API void *RequestPowerNotifications(void *queue, DWORD flags)
     h->queue = q;
     h->filter = flags;
     if (!power_thread_started) {
+        Dl_info self;   /* the monitor runs until the process ends: Mono must not unload the library under it */
+        if (dladdr((void *)power_monitor, &self)) dlopen(self.dli_fname, RTLD_NOW | RTLD_NODELETE);
         power_last = power_flags();
         power_thread_started = pthread_create(&power_thread, NULL, power_monitor, NULL) == 0;
         if (power_thread_started) pthread_detach(power_thread);
@@ -843,7 +855,7 @@ static char *registry_root(uintptr_t key)
     if (key < 0x80000000u || key > 0x80000003u) return NULL;
     const char *store = getenv("MONO_REGISTRY_PATH"), *home = getenv("HOME");
     char path[PATH_MAX];
-    if (store && *store) snprintf(path, sizeof path, "%s/%s", store, names[key - 0x80000000u]);
+    if (store && *store && key != 0x80000001u) snprintf(path, sizeof path, "%s/%s", store, names[key - 0x80000000u]);
     else if (key == 0x80000002u) snprintf(path, sizeof path, "/etc/mono/registry/LocalMachine");
     else snprintf(path, sizeof path, "%s/.mono/registry/%s", home ? home : "/tmp", names[key - 0x80000000u]);
     return strdup(path);

@@ -8,11 +8,13 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using SELVEREN.Tests.Launcher;
 using Xunit;
 using BitmapExtensions = lib::System.Drawing.BitmapExtensions;
 using IMessageFilter = lib::SELVEREN.CFX.System.Windows.Forms.IMessageFilter;
 using MobileApplication = lib::System.Windows.Forms.MobileApplication;
 using MobileEnvironment = lib::System.MobileEnvironment;
+using NativeWaitHandle = lib::System.Threading.NativeWaitHandle;
 using PowerManagement = lib::System.Power.PowerManagement;
 using PowerNotifier = lib::System.Power.PowerNotifier;
 using PowerState = lib::System.Power.PowerState;
@@ -78,6 +80,28 @@ namespace SELVEREN.Tests.Coredll
         }
 
         [Fact]
+        public void AProcessThatEnabledAndDisabledPowerNotificationsExitsWithoutACrash()
+        {
+            // Each Set wakes every wait in the stand-in, a power monitor left in the exiting child's library too.
+            var running = true;
+            using (var wake = new NativeWaitHandle(false, EventResetMode.AutoReset))
+            {
+                var waker = new Thread(() => { while (running) { wake.Set(); Thread.Sleep(0); } });
+                waker.Start();
+                try
+                {
+                    for (var i = 0; i < 3; i++)
+                        Assert.Equal(0, ProgramRun.Script("var n = new System.Power.PowerNotifier(); n.Enable(); n.Disable();"));
+                }
+                finally
+                {
+                    running = false;
+                    waker.Join();
+                }
+            }
+        }
+
+        [Fact]
         public void TheRegistryWatcherReportsKeysAddedAndValuesWritten()
         {
             var path = @"Software\SELVERENTests\W" + Guid.NewGuid().ToString("N");
@@ -107,6 +131,32 @@ namespace SELVEREN.Tests.Coredll
             }
             finally
             {
+                Registry.CurrentUser.DeleteSubKeyTree(path);
+            }
+        }
+
+        [Fact]
+        public void ACurrentUserKeyIsWatchedInMonosOwnStoreWhateverMonoRegistryPathSays()
+        {
+            var path = @"Software\SELVERENTests\P" + Guid.NewGuid().ToString("N");
+            Registry.CurrentUser.CreateSubKey(path).Close();
+            var changes = new BlockingCollection<RegistryChangedEventArgs>();
+            // Only the other roots move there: Mono keeps CurrentUser in ~/.mono/registry.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "coredll-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                using (var watcher = new RegistryWatcher(RegistryRoot.CurrentUser, path, false))
+                {
+                    watcher.RegistryChanged += (s, e) => changes.Add(e);
+                    Registry.CurrentUser.CreateSubKey(path + @"\Child").Close();
+                    RegistryChangedEventArgs change;
+                    Assert.True(changes.TryTake(out change, 5000));
+                    Assert.Equal(RegistryChangeType.Added, change.RegistryChangeType);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
                 Registry.CurrentUser.DeleteSubKeyTree(path);
             }
         }

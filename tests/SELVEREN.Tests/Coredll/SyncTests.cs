@@ -88,5 +88,13 @@ namespace SELVEREN.Tests.Coredll
                 Assert.Equal((int)WaitTimeout, NativeWaitHandle.WaitAny(new[] { manual, auto }, 0));
             }
         }
+
+        [Fact]
+        public void AProcessEndsWhenMainReturnsWhileABackgroundThreadWaitsWithoutTimeout()
+        {
+            var exit = ProgramRun.Script("var e = new System.Threading.NativeWaitHandle(false, System.Threading.EventResetMode.ManualReset);"
+                + " new System.Threading.Thread(() => e.WaitOne()) { IsBackground = true }.Start(); System.Threading.Thread.Sleep(300);", 10000);
+            Assert.Equal(0, exit);
+        }
     }
 }

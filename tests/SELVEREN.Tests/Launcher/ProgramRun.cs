@@ -34,6 +34,18 @@ namespace SELVEREN.Tests.Launcher
 
         public static string Folder => AppDomain.CurrentDomain.BaseDirectory;
 
+        /// <summary>Runs C# statements against the library with Mono's csharp; the exit code, or null if still running after <paramref name="milliseconds"/>.</summary>
+        public static int? Script(string statements, int milliseconds = 20000)
+        {
+            var info = new ProcessStartInfo("csharp", $"-r:\"{Path.Combine(Folder, "SELVEREN.dll")}\" -e \"{statements}\"") { UseShellExecute = false, RedirectStandardError = true };
+            using (var process = Process.Start(info))
+            {
+                if (process.WaitForExit(milliseconds)) return process.ExitCode;
+                process.Kill();
+                return null;
+            }
+        }
+
         public Process Process { get; }
 
         /// <summary>Waits until <paramref name="count"/> lines read <paramref name="line"/>.</summary>
