@@ -75,11 +75,38 @@ namespace SELVEREN.Tests.Part001
         }
 
         [Fact]
-        public void AZeroTimeoutTriesToAddOnce()
+        public void AZeroTimeoutTriesOnceAndMinusOneWaitsForTheOtherThread()
         {
             var queue = NewQueue();
             Assert.True(queue.TryAdd(5, 0));
             Assert.Equal(5, queue.Take());
+
+            var token = new lib::System.Threading.CancellationTokenSource().Token;
+            var bounded = NewQueue(2);
+            Assert.True(bounded.TryAdd(1, 0, token));
+            Assert.True(bounded.TryAdd(2, -1, token));
+            Assert.Equal(new[] { 1, 2 }, bounded.ToArray());
+
+            // Full: -1 waits until a consumer takes an item, then adds.
+            LaterOnAnotherThread(() => bounded.Take());
+            Assert.True(bounded.TryAdd(3, -1));
+            LaterOnAnotherThread(() => bounded.Take());
+            Assert.True(bounded.TryAdd(4, -1, token));
+            Assert.Equal(new[] { 3, 4 }, bounded.ToArray());
+
+            // Empty: -1 waits until a producer adds an item.
+            var empty = NewQueue(1);
+            LaterOnAnotherThread(() => empty.Add(7));
+            Assert.True(empty.TryTake(out var item, -1));
+            Assert.Equal(7, item);
+            LaterOnAnotherThread(() => empty.Add(8));
+            Assert.True(empty.TryTake(out item, -1, token));
+            Assert.Equal(8, item);
+        }
+
+        private static void LaterOnAnotherThread(System.Action action)
+        {
+            new Thread(() => { Thread.Sleep(200); action(); }).Start();
         }
 
         [Fact]

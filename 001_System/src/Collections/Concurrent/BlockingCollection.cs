@@ -339,7 +339,7 @@ namespace System.Collections.Concurrent
         public bool TryAdd([NotNull] T item, int timeout)
         {
             var done = false;
-            for (var spun = 0; !done && (spun == 0 || spun < timeout); spun += 20)
+            for (var spun = 0; !done && (spun == 0 || spun < timeout || timeout == Timeout.Infinite); spun += 20)
             {
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
@@ -433,7 +433,7 @@ namespace System.Collections.Concurrent
         public bool TryAdd([NotNull] T item, int timeout, CancellationToken cancellationToken)
         {
             var done = false;
-            for (var spun = 0; !cancellationToken.IsCancellationRequested && (spun < timeout && !done); spun += 20)
+            for (var spun = 0; !cancellationToken.IsCancellationRequested && !done && (spun == 0 || spun < timeout || timeout == Timeout.Infinite); spun += 20)
             {
                 ThrowIfDisposed();
                 ThrowIfCompleteAdding();
@@ -486,7 +486,7 @@ namespace System.Collections.Concurrent
         {
             var spun = 0;
             bool taken;
-            while (!(taken = _collection.TryTake(out item)) && spun < timeout)
+            while (!(taken = _collection.TryTake(out item)) && (spun < timeout || timeout == Timeout.Infinite))
             {
                 ThrowIfDisposed();
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
@@ -531,7 +531,7 @@ namespace System.Collections.Concurrent
             item = default(T);
             var taken = false;
             var spun = 0;
-            while (!cancellationToken.IsCancellationRequested && !(taken = _collection.TryTake(out item)) && spun < timeout)
+            while (!cancellationToken.IsCancellationRequested && !(taken = _collection.TryTake(out item)) && (spun < timeout || timeout == Timeout.Infinite))
             {
                 ThrowIfDisposed();
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
