@@ -32,7 +32,7 @@ namespace System
                 types[i] = args[i] == null ? null : args[i].GetType ();
             }
 
-            ConstructorInfo ci = t.GetConstructor ( types );
+            ConstructorInfo ci = Array.IndexOf ( types, null ) < 0 ? t.GetConstructor ( types ) : FindConstructor ( t, args );
 
             if (ci == null)
                 throw new MissingMethodException ();
@@ -49,6 +49,27 @@ namespace System
         public static T CreateInstance<T> ( params object[] args )
         {
             return (T)Activator2.CreateInstance ( typeof ( T ), args );
+        }
+
+        private static ConstructorInfo FindConstructor ( Type t, object[] args )
+        {
+            foreach (ConstructorInfo c in t.GetConstructors ())
+            {
+                ParameterInfo[] ps = c.GetParameters ();
+                if (ps.Length != args.Length)
+                    continue;
+                bool fits = true;
+                for (int i = 0; i < ps.Length && fits; i++)
+                {
+                    Type pt = ps[i].ParameterType;
+                    fits = args[i] == null
+                        ? !pt.IsValueType || Nullable.GetUnderlyingType ( pt ) != null
+                        : pt.IsInstanceOfType ( args[i] );
+                }
+                if (fits)
+                    return c;
+            }
+            return null;
         }
     }
 }
