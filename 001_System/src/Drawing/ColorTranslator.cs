@@ -96,7 +96,7 @@ namespace System.Drawing
       
       public static String ToHtml (Color color)
       {
-         if (color.A == 0)
+         if (color.A == 255)
          {
             return "#" + color.R.ToString ("X2") + color.G.ToString ("X2") + color.B.ToString ("X2");
          }

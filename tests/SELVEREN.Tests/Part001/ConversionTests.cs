@@ -27,8 +27,9 @@ namespace SELVEREN.Tests.Part001
         public void ColoursAndRectanglesConvertBetweenTheirForms()
         {
             var colour = ColorTranslator.FromArgb(255, 0x12, 0x34, 0x56);
-            Assert.Equal("#FF123456", ColorTranslator.ToHtml(colour));
+            Assert.Equal("#123456", ColorTranslator.ToHtml(colour));
             Assert.Equal(colour.ToArgb(), ColorTranslator.FromHtml(ColorTranslator.ToHtml(colour)).ToArgb());
+            Assert.Equal(0, ColorTranslator.FromHtml(ColorTranslator.ToHtml(Color.FromArgb(0, 0x12, 0x34, 0x56))).A);
             Assert.Equal(Color.FromArgb(0x11, 0x22, 0x33).ToArgb(), ColorTranslator.FromHtml("#123").ToArgb());
             Assert.Equal(Color.FromArgb(0x88, 0x11, 0x22, 0x33).ToArgb(), ColorTranslator.FromHtml("#8123").ToArgb());
             Assert.Equal(Color.Empty, ColorTranslator.FromHtml("red"));
