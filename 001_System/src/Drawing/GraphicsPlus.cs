@@ -183,11 +183,18 @@ namespace System.Drawing
 		public void RotateTransform(float angle, MatrixOrder matrixOrder)
 		{
 			ThrowIfStatusError(NativeMethods.GdipRotateWorldTransform(_graphicsHandle, angle, matrixOrder), "Unable to rotate transform.");
+			_transform = null;
+		
 		}
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && !Disposed)
 			{
+				if (_graphicsHandle != IntPtr.Zero)
+				{
+					NativeMethods.GdipDeleteGraphics(_graphicsHandle);
+					_graphicsHandle = IntPtr.Zero;
+				}
 				if (_fallbackHdc != IntPtr.Zero)
 				{
 					_fallback.ReleaseHdc(_fallbackHdc);
@@ -198,11 +205,6 @@ namespace System.Drawing
 				{
 					_fallback.Dispose();
 					_fallback = null;
-				}
-				if (_graphicsHandle != IntPtr.Zero)
-				{
-					NativeMethods.GdipDeleteGraphics(_graphicsHandle);
-					_graphicsHandle = IntPtr.Zero;
 				}
 			}
 			base.Dispose(disposing);
