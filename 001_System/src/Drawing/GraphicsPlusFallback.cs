@@ -39,6 +39,7 @@ namespace System.Drawing
         {
             if (disposing)
             {
+                Graphics.Dispose();
                 _graphicsPlus.ReleaseHdc(_hdc);
             }
         }
