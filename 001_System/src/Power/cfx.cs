@@ -63,8 +63,11 @@ namespace System.Power
         {
             // Signals the monitor thread; that thread then releases the queue, the notification
             // request and both events itself in its finally block.
-            if (_quitEvent != null)
-                _quitEvent.Set();
+            var quitEvent = _quitEvent;
+            if (quitEvent != null)
+            {
+                quitEvent.Set();
+            }
 
             if (_messageThread != null)
             {
@@ -592,7 +595,7 @@ namespace System.IO
             {
                 // Maps each source path to its target by swapping path for destination. For
                 // example, with path \A and destination \B, the folder \A\x becomes \B\x.
-                var directoryPath = directory.Replace(path, destination);
+                var directoryPath = destination + directory.Substring(path.Length);
                 if (!Directory.Exists(directoryPath))
                 {
                     Directory.CreateDirectory(directoryPath);
@@ -601,7 +604,7 @@ namespace System.IO
 
             foreach (var file in files)
             {
-                var filePath = file.Replace(path, destination);
+                var filePath = destination + file.Substring(path.Length);
                 // An existing target file is left as it is unless overwrite is true.
                 if (overwrite || !File.Exists(filePath))
                 {
@@ -789,7 +792,7 @@ namespace System.Threading.Tasks
             // Inline execution is tried only when the caller is already on the captured context.
             if (_context == SynchronizationContext.Current)
             {
-                TryExecuteTask(task);
+                return TryExecuteTask(task);
             }
             
             return false;
