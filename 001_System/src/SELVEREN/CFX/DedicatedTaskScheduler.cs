@@ -83,6 +83,7 @@ namespace SELVEREN.CFX {
                         _thread.Join();
                         _thread = null;
                     }
+                    _taskEvent.Close();
                     _disposed = true;
                 }
             }
