@@ -146,6 +146,11 @@ namespace SELVEREN.CFX.System.Windows.Forms
         void WhenFormHandleIsDestroyed(object sender, EventArgs e)
         {
             Form form = (Form)sender;
+            if (form.RecreatingHandle)
+            {
+                return;
+            }
+
             // The handler detaches itself, so a later handle destruction on the same form raises
             // nothing more.
             form.HandleDestroyed -= this.WhenFormHandleIsDestroyed;
