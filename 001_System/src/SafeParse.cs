@@ -60,11 +60,11 @@ namespace System
 
         public static bool TryParseChar(string s, out char result)
         {
-            // Null and empty both succeed with '\0' rather than failing.
+            // Null and empty both fail with '\0'.
             if (String.IsNullOrEmpty(s))
             {
                 result = '\0';
-                return true;
+                return false;
             }
             // Two or more characters fail, so "ab" returns false with '\0', while "x" returns true
             // with 'x'.

@@ -90,7 +90,7 @@ namespace SELVEREN.Tests.Part001
             Assert.False(SafeParse.TryParseByte("256", out var overflow));
             Assert.False(SafeParse.TryParseDouble(null, out var none));
             Assert.False(SafeParse.TryParseChar("ab", out var c));
-            Assert.True(SafeParse.TryParseChar("", out c));
+            Assert.False(SafeParse.TryParseChar("", out c));
             Assert.Equal('\0', c);
             Assert.False(SafeParse.TryParseDateTime("not a day", out var day));
             Assert.Equal(DateTime.MinValue, day);
