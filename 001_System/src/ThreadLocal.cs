@@ -28,7 +28,8 @@ namespace System
 		public void ClearValue()
 		{
 			var managedThreadId = Thread.CurrentThread.ManagedThreadId;
-			_values.TryRemove(managedThreadId);
+			lock (SyncRoot)
+				_values.TryRemove(managedThreadId);
 		}
 		public IEnumerator<KeyValuePair<int, T>> GetEnumerator()
 		{
@@ -37,7 +38,8 @@ namespace System
 		public void SetValue(T value)
 		{
 			var managedThreadId = Thread.CurrentThread.ManagedThreadId;
-			_values.Override(managedThreadId, value);
+			lock (SyncRoot)
+				_values.Override(managedThreadId, value);
 		}
 		IEnumerator IEnumerable.GetEnumerator()
 		{
