@@ -42,8 +42,8 @@ namespace System.Threading
             Token = token;
             if (cancelled)
             {
-                RequestCancellation();
                 CanBeCancelled = true;
+                Interlocked.Exchange(ref _cancelled, CancellationRequested);
             }
             else
             {
@@ -101,12 +101,17 @@ namespace System.Threading
                 {
                     return;
                 }
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                }
                 lock (_handleLock)
                 {
                     if (_waitHandle.IsValueCreated)
                     {
                         // ReSharper disable once PossibleNullReferenceException
                         _waitHandle.Value.Set();
+                        _waitHandle.Value.Close();
                     }
                     Interlocked.Exchange(ref _disposed, Disposed);
                 }
@@ -124,7 +129,7 @@ namespace System.Threading
                 }
                 lock (_handleLock)
                 {
-                    if (_waitHandle.IsValueCreated)
+                    if (_waitHandle.IsValueCreated && !IsDisposed)
                     {
                         // ReSharper disable once PossibleNullReferenceException
                         _waitHandle.Value.Set();
