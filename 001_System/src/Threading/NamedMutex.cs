@@ -111,7 +111,7 @@ namespace System.Threading
             // WAIT_ABANDONED = 128
             if (result == 128)
             {
-                throw new AbandonedNamedMutexException { Mutex = new NamedMutex(Handle) };
+                throw new AbandonedNamedMutexException { Mutex = this };
             }
             // WAIT_OBJECT_0 = 0
             return true;
