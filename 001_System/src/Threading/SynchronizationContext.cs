@@ -67,7 +67,12 @@ namespace System.Threading
         /// <summary>
         /// Is this context instance currently running a callback?
         /// </summary>
-        public Boolean Syncronizing { get; private set; }
+        public Boolean Syncronizing
+        {
+            get { return Interlocked.CompareExchange(ref operationCount, 0, 0) > 0; }
+        }
+
+        private int operationCount;
 
         public static void SetSynchronizationContext(SynchronizationContext context)
         {
@@ -83,12 +88,12 @@ namespace System.Threading
  
         public virtual void OperationCompleted()
         {
-            Syncronizing = false;
+            Interlocked.Decrement(ref operationCount);
         }
 
         public virtual void OperationStarted()
         {
-            Syncronizing = true;
+            Interlocked.Increment(ref operationCount);
         }
 
         public void Post(SendOrPostCallback callback, Object state)
@@ -122,8 +127,8 @@ namespace System.Threading
                 }
                 finally
                 {
-                    // Runs on success and failure alike, so Syncronizing is cleared even when the
-                    // callback throws or the rethrow escapes.
+                    // Runs on success and failure alike, so this callback's share of Syncronizing
+                    // is released even when the callback throws or the rethrow escapes.
                     OperationCompleted();
                 }
             };
