@@ -84,6 +84,11 @@ namespace SELVEREN.Tests.Part001
             Assert.True(early.Wait(5000));
             Assert.Equal(TaskStatus.Canceled, early.Status);
             Assert.False(neverRun);
+            Assert.True(new CancellationToken(true).IsCancellationRequested);
+            var byFactory = new lib::System.Threading.Tasks.TaskFactory(source.Token).StartNew(() => { neverRun = true; }, TaskCreationOptions.None);
+            Assert.True(byFactory.Wait(5000));
+            Assert.Equal(TaskStatus.Canceled, byFactory.Status);
+            Assert.False(neverRun);
 
             var running = new CancellationTokenSource();
             var started = new ManualResetEvent(false);

@@ -35,7 +35,7 @@
 
       public Task StartNew(Action action, TaskCreationOptions creationOptions)
       {
-        return StartNew(action, CancellationToken.None, creationOptions, Scheduler);
+        return StartNew(action, this.CancellationToken, creationOptions, Scheduler);
       }
 
       public Task StartNew(Action<object> action, object state)
@@ -66,7 +66,7 @@
 
       public Task StartNew(Action<object> action, object state, TaskCreationOptions creationOptions)
       {
-        return StartNew(action, state, CancellationToken.None, creationOptions, Scheduler);
+        return StartNew(action, state, this.CancellationToken, creationOptions, Scheduler);
       }
 
       public Task StartNew<TResult>(Func<TResult> function)
@@ -97,7 +97,7 @@
 
       public Task StartNew<TResult>(Func<TResult> function, TaskCreationOptions creationOptions)
       {
-        return StartNew<TResult>(function, CancellationToken.None, creationOptions, Scheduler);
+        return StartNew<TResult>(function, this.CancellationToken, creationOptions, Scheduler);
       }
 
       public Task StartNew<TResult>(Func<object, TResult> function, object state)
@@ -128,7 +128,7 @@
 
       public Task StartNew<TResult>(Func<object, TResult> function, object state, TaskCreationOptions creationOptions)
       {
-        return StartNew<TResult>(function, state, CancellationToken.None, creationOptions, Scheduler);
+        return StartNew<TResult>(function, state, this.CancellationToken, creationOptions, Scheduler);
       }
 
       public TaskContinuationOptions ContinuationOptions { get; private set; }
