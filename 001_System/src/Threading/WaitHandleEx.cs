@@ -25,13 +25,20 @@
 
         var counter = 0;
 
+        var signalled = new Boolean[handles.Length];
+
         while (!conditionMet)
         {
           var allSignalled = true;
 
-          foreach(var handle in handles)
+          for(Int32 index = 0; index < handles.Length; index++)
           {
-            if(!handle.WaitOne(0))
+            if(!signalled[index])
+            {
+              signalled[index] = handles[index].WaitOne(0);
+            }
+
+            if(!signalled[index])
             {
               allSignalled = false;
             }
