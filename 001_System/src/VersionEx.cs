@@ -65,7 +65,22 @@ namespace System
 
         public Version Version
         {
-            get { return new Version(Major, Minor, Patch, BuildNumber); }
+            get { return new Version(Major, Minor, Patch, GetBuildTypeOffset(BuildType) + BuildNumber); }
+        }
+
+        private static int GetBuildTypeOffset(BuildType buildType)
+        {
+            switch (buildType)
+            {
+                case BuildType.Alpha:
+                    return 20000;
+                case BuildType.Beta:
+                    return 30000;
+                case BuildType.Release:
+                    return 40000;
+                default:
+                    return 0;
+            }
         }
 
         public static VersionEx FromAssembly(Assembly assembly)

@@ -21,7 +21,7 @@ namespace SELVEREN.Tests.Part001
             var alpha = new VersionEx(new Version(1, 2, 3, 20005));
             Assert.Equal(BuildType.Alpha, alpha.BuildType);
             Assert.Equal("1.2.3-alpha.5", alpha.SemanticVersion);
-            Assert.Equal(new Version(1, 2, 3, 5), alpha.Version);
+            Assert.Equal(new Version(1, 2, 3, 20005), alpha.Version);
             Assert.Equal(new VersionEx(1, 2, 3, BuildType.Alpha, 5), alpha);
 
             var xunit = typeof(FactAttribute).Assembly;
