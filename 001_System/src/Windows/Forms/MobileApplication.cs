@@ -149,7 +149,13 @@ namespace System.Windows.Forms
         public static void DoEvents()
         {
             while (NativeMethods.PeekMessage(out var message, IntPtr.Zero, 0, 0, 0))
-                PumpMessage();
+            {
+                if (!PumpMessage())
+                {
+                    NativeMethods.PostQuitMessage(0);
+                    break;
+                }
+            }
         }
 
         /// <summary>
@@ -187,17 +193,25 @@ namespace System.Windows.Forms
         [PublicAPI]
         public static bool LockSingleInstance(Guid instanceId)
         {
-            var mutex = new NamedMutex(true, instanceId.ToString());
+            var mutex = new NamedMutex(false, instanceId.ToString());
             try
             {
                 var locked = mutex.WaitOne(TimeSpan.Zero, true);
-                if (!locked) return false;
+                if (!locked)
+                {
+                    mutex.Close();
+                    return false;
+                }
             }
             catch (AbandonedNamedMutexException e)
             {
                 if (e.Mutex != null) e.Mutex.ReleaseMutex();
                 var locked = mutex.WaitOne(TimeSpan.Zero, true);
-                if (!locked) return false;
+                if (!locked)
+                {
+                    mutex.Close();
+                    return false;
+                }
             }
 
             SingleInstanceMutexes.TryAdd(instanceId, mutex);
@@ -262,10 +276,13 @@ namespace System.Windows.Forms
             var handled = false;
 
             // pre-dispatch to any message filter.
+            SELVEREN.CFX.System.Windows.Forms.IMessageFilter[] filters;
             lock (FilterLock)
+                filters = Filters.ToArray();
+
             {
                 var winMessage = message.ToMessage();
-                foreach (var filter in Filters)
+                foreach (var filter in filters)
                 {
                     handled = filter.PreFilterMessage(ref winMessage);
                     if (handled) break;
