@@ -93,10 +93,10 @@ namespace System.Windows.Input
         
         private static void WhenUserInputIsReceived(object sender, EventArgs e)
         {
-            // Each input event only queues one task on Scheduler and returns at once, so handlers
-            // reached this way run wherever that scheduler runs tasks, not necessarily on the
-            // dispatcher thread.
-            Task.Factory.StartNew(RaiseRequerySuggested, CancellationToken.None, TaskCreationOptions.None, Scheduler);
+            // Each input event only queues one task on Scheduler and returns at once; that task
+            // passes the raise to the dispatcher thread through InvalidateRequerySuggested when
+            // a dispatcher exists.
+            Task.Factory.StartNew(InvalidateRequerySuggested, CancellationToken.None, TaskCreationOptions.None, Scheduler);
         }
     }
 }
