@@ -568,8 +568,8 @@ namespace System.Windows.Forms
 			catch (Exception ex)
 			{
 				TraceLogger.WriteLine(string.Format("Could not register one way property binding: {0}", ex.Message));
+				throw;
 			}
-			return null;
 		}
 
 		public static CommandBinding<PaintEventArgs> BindPaint(this Control control, string property)
