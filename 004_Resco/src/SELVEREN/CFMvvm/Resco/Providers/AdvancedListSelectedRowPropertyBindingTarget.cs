@@ -50,6 +50,7 @@ namespace SELVEREN.CFMvvm.Resco.Providers
         public override void DetachBinding()
         {
             this._advancedList.RowSelect -= this.WhenRowIsSelected;
+            base.DetachBinding();
         }
 
         /// <summary>
