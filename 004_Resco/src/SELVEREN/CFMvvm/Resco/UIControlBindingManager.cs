@@ -153,12 +153,14 @@ namespace SELVEREN.CFMvvm.Resco
 
             ControlViewModel context = (ControlViewModel)this.DataContext;
 
+            context.ParentForm = null;
             for (System.Windows.Forms.Control parent = context.OwnerControl.Parent; parent != null; parent = parent.Parent)
             {
                 BindingForm form = parent as BindingForm;
                 if (form != null)
                 {
                     context.ParentForm = form;
+                    break;
                 }
             }
         }
@@ -170,6 +172,13 @@ namespace SELVEREN.CFMvvm.Resco
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void WhenControlIsDisposed(object sender, EventArgs e)
         {
+            ControlViewModel context = this.DataContext as ControlViewModel;
+            if (context != null && context.OwnerControl != null)
+            {
+                context.OwnerControl.ParentChanged -= this.WhenOwnerControlParentChanges;
+            }
+
+            this._control.ParentChanged -= this.WhenParentChanges;
             this.DataContext = null;
             this._control.Disposed -= this.WhenControlIsDisposed;
             RegisteredManagers.Remove(this._control);
