@@ -148,6 +148,7 @@ namespace SELVEREN.Common.Csv
                     _exporting = false;
                     if(_cancelEvent != null && _cancelEvent != null)
                     {
+                        _cancelEvent.Set();
                         _cancelEvent.Close();
                     }
                 }
@@ -165,12 +166,28 @@ namespace SELVEREN.Common.Csv
         {
 
             // Returns false at once when no export is running.
-            if (_exporting)
+            ManualResetEvent cancelEvent;
+            lock (this)
             {
+                if (!_exporting || _cancelEvent == null)
+                {
+                    return false;
+                }
                 _exporting = false;
+                cancelEvent = _cancelEvent;
+            }
+            {
                 // Blocks until the loop sets the event at its next row check or until the timeout
                 // in milliseconds passes, 5000 by default.
-                var res = _cancelEvent.WaitOne(timeout);
+                bool res;
+                try
+                {
+                    res = cancelEvent.WaitOne(timeout);
+                }
+                catch (ObjectDisposedException)
+                {
+                    res = true;
+                }
 
                 lock (this)
                 {
@@ -182,7 +199,6 @@ namespace SELVEREN.Common.Csv
                 }
                 return res;
             }
-            return false;
         }
 
         private void NotifyProgressChanged(int completed, int total)
@@ -228,7 +244,7 @@ namespace SELVEREN.Common.Csv
         /// <summary>
         /// Null becomes empty, and an empty field is written as two quotes. Embedded quotes are
         /// doubled, and the field is wrapped in quotes when it held a quote, contains the separator
-        /// or Environment.NewLine, or starts or ends with a space; for example, He said "hi"
+        /// or a line feed or carriage return, or starts or ends with a space; for example, He said "hi"
         /// becomes "He said ""hi""".
         /// </summary>
         public static string GetCleanCsvField(string field, string seperator)
@@ -253,7 +269,7 @@ namespace SELVEREN.Common.Csv
             // skipped.
             if (!mustQuote)
             {
-                mustQuote = result.Contains(seperator) || result.Contains(Environment.NewLine) ||
+                mustQuote = result.Contains(seperator) || result.Contains("\n") || result.Contains("\r") ||
                             result[0] == ' ' || result[result.Length - 1] == ' ';
             }
             if (mustQuote)

@@ -202,12 +202,12 @@ namespace SELVEREN.GnssNav.Core.Csv
                 isQuoted = true;
             }
             // Quoting is also applied when the field contains the separator or
-            // Environment.NewLine, or when it starts or ends with a space. With a semicolon
+            // a line feed or carriage return, or when it starts or ends with a space. With a semicolon
             // separator, the field 1;2 becomes "1;2", and a leading space is kept inside the
             // quotes.
             if (!isQuoted)
             {
-                isQuoted = temp.Contains(seperator) || temp.Contains(Environment.NewLine)
+                isQuoted = temp.Contains(seperator) || temp.Contains("\n") || temp.Contains("\r")
                            || temp[0] == ' ' || temp[temp.Length - 1] == ' ';
             }
             if (isQuoted)
