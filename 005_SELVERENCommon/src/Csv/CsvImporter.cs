@@ -49,7 +49,7 @@ namespace SELVEREN.Common.Csv {
 
             _inputStreamReader = inputStreamReader;
             ListSeperator = listSeperator;
-            _splitterRegex = new Regex(String.Format(CSV_REGEX_FORMAT, ListSeperator), RegexOptions.Compiled);
+            _splitterRegex = new Regex(String.Format(CSV_REGEX_FORMAT, Regex.Escape(ListSeperator)), RegexOptions.Compiled);
         }
 
         public string ListSeperator { get; private set; }
@@ -78,7 +78,7 @@ namespace SELVEREN.Common.Csv {
             current++;
 
             // We should have next row, the headers
-            List<string> headers = _splitterRegex.Split(row).ToList();
+            List<string> headers = _splitterRegex.Split(row).Select(field => UnquoteField(field)).ToList();
 
             // Notify the progress bar
             NotifyProgressChanged(current, totalRows);
@@ -194,7 +194,25 @@ namespace SELVEREN.Common.Csv {
             }
 
             streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
+            streamReader.DiscardBufferedData();
+
+            if (streamReader.Peek() == '\uFEFF') {
+                streamReader.Read();
+            }
+
             return lineCount;
+        }
+
+        private static string UnquoteField(string field) {
+            string fieldToStore;
+
+            if (field.Length > 1 && field[0] == DOUBLE_QUOTE && field[field.Length - 1] == DOUBLE_QUOTE) {
+                fieldToStore = field.Substring(1, field.Length - 2);
+            } else {
+                fieldToStore = field;
+            }
+
+            return fieldToStore.Replace(DOUBLE_DOUBLE_QUOTE, DOUBLE_QUOTE.ToString());
         }
 
         /// <summary>

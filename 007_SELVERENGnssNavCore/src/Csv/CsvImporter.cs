@@ -99,7 +99,7 @@ namespace SELVEREN.GnssNav.Core.Csv
             ListSeperator = listSeperator;
 
             // Compiled once per importer and used for both the header and the data rows.
-            _splitterRegex = new Regex(string.Format(CSV_REGEX_FORMAT, this.ListSeperator), RegexOptions.Compiled);
+            _splitterRegex = new Regex(string.Format(CSV_REGEX_FORMAT, Regex.Escape(this.ListSeperator)), RegexOptions.Compiled);
         }
 
         public event EventHandler<ProgressEventArgs> ProgressChanged;
