@@ -140,9 +140,9 @@ namespace SELVEREN.Common.Data
         {
             IList<SchemaUpdate> updatePath = GetUpdatePath();
 
-            // With no limit, the target is the last step's version. This needs a non-empty path,
-            // which CanUpdate reports.
-            if (maxVersionToUpdateTo == null)
+            // With no limit, the target is the last step's version. An empty path leaves no
+            // target, and no step runs.
+            if (maxVersionToUpdateTo == null && updatePath.Count > 0)
             {
                 maxVersionToUpdateTo = updatePath[updatePath.Count - 1].PostUpdateVersion;
             }
