@@ -265,7 +265,7 @@ namespace SELVEREN.Common.Data.SqlCe
                 exists = _resultSet.TryGetOrdinal(fieldName, out fieldOrdinal);
             }
 
-            if (!exists || fieldOrdinal == 0)
+            if (!exists)
             {
                 return false;
             }
@@ -295,7 +295,7 @@ namespace SELVEREN.Common.Data.SqlCe
                 exists = _resultSet.TryGetOrdinal(fieldName, out fieldOrdinal);
             }
 
-            if (!exists || fieldOrdinal == 0)
+            if (!exists)
             {
                 return false;
             }
@@ -324,7 +324,7 @@ namespace SELVEREN.Common.Data.SqlCe
                 exists = _resultSet.TryGetOrdinal(fieldName, out fieldOrdinal);
             }
 
-            if (!exists || fieldOrdinal == 0)
+            if (!exists)
             {
                 return false;
             }
