@@ -75,6 +75,7 @@ namespace SELVEREN.Common.Data.SqlCe {
                             if (databaseException is DatabaseFileSharingException) {
                                 OpenExclusiveConnection(connection);
                             } else {
+                                connection.Dispose();
                                 throw databaseException;
                             }
                         }
