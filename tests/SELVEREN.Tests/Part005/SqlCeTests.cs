@@ -67,6 +67,9 @@ namespace SELVEREN.Tests.Part005
             Assert.Equal("Data Source = \"a.sdf\";File Mode = \"Exclusive\";", SqlCeConnectionStringFactory.GetSqlCeConnectionString(
                 new SqlCeConnectionParameters { DataSource = "a.sdf", FileMode = SqlCeFileMode.Exclusive }));
             Assert.Equal("Data Source = \"a.sdf\";", SqlCeConnectionStringFactory.GetSqlCeConnectionString(new SqlCeConnectionParameters { DataSource = "a.sdf" }));
+            var creation = SqlCeConnectionStringFactory.GetSqlCeCreationString(new SqlCeCreationParameters { DataSource = "a.sdf", CaseSensitive = true });
+            Assert.Equal(creation.IndexOf("Data Source"), creation.LastIndexOf("Data Source"));
+            Assert.Equal(creation.IndexOf("Case Sensitive"), creation.LastIndexOf("Case Sensitive"));
         }
 
         [Fact]

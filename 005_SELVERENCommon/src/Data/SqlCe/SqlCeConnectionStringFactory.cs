@@ -62,18 +62,19 @@ namespace SELVEREN.Common.Data.SqlCe
         private static string GetStringForSqlCeCreationParameters(
             SqlCeCreationParameters parameters)
         {
-            //get the type information using reflection for the specified parameter object
+            //get the type information using reflection for the properties declared on the creation parameters type
             //then hand off to an overload
-            PropertyInfo[] properties = parameters.GetType().GetProperties();
+            PropertyInfo[] properties = typeof(SqlCeCreationParameters).GetProperties(
+                BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
             return ParseSqlCeConnectionProperties(parameters, properties);
         }
 
         private static string GetStringForSqlCeConnectionParameters(
             SqlCeConnectionParameters parameters)
         {
-            //get the type information using reflection for the specified parameter object
+            //get the type information using reflection for the connection parameters type
             //then hand off to an overload
-            PropertyInfo[] properties = parameters.GetType().GetProperties();
+            PropertyInfo[] properties = typeof(SqlCeConnectionParameters).GetProperties();
             return ParseSqlCeConnectionProperties(parameters, properties);
         }
 
