@@ -21,7 +21,7 @@ namespace SELVEREN.Common
             }
             else
             {
-                ProgressPercent = ((double)current / total) * 100;
+                ProgressPercent = ((double)CurrentWork / total) * 100;
             }
         }
             
