@@ -79,7 +79,7 @@ namespace SELVEREN.Common.Units
             }
 
             //if it CANNOT convert, don't equal.
-            if (false == _units.CanConvert(other._units))
+            if (_units == null || other._units == null || false == _units.CanConvert(other._units))
             {
                 return false;
             }
@@ -255,7 +255,7 @@ namespace SELVEREN.Common.Units
         /// <filterpriority>2</filterpriority>
         public override String ToString()
         {
-            return String.Format("{0}{1}", _value, _units.ToShortString());
+            return String.Format("{0}{1}", _value, _units != null ? _units.ToShortString() : String.Empty);
         }
 
 

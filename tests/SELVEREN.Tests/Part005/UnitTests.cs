@@ -34,6 +34,8 @@ namespace SELVEREN.Tests.Part005
         public void UnrelatedUnitsDoNotConvert()
         {
             Assert.False(Unit.Meter.CanConvert(Unit.Volts));
+            Assert.False(new UnitValue(1d, Unit.Meter).Equals(default(UnitValue)));
+            Assert.False(default(UnitValue).Equals(new UnitValue(1d, Unit.Meter)));
             Assert.ThrowsAny<System.Exception>(() => UnitConverter.ConvertValue(1d, Unit.Meter, Unit.Volts));
         }
     }
