@@ -491,14 +491,15 @@ namespace SELVEREN.GIS
                 var layoutRectangle = new RectangleF(_compassRectangle.X + bounds.X, _compassRectangle.Y + bounds.Y,
                     _compassRectangle.Width, _compassRectangle.Height);
 
-                var format = new StringFormat
+                using (var format = new StringFormat
                     {
                         Alignment = StringAlignment.Center,
                         LineAlignment = StringAlignment.Center,
                         FormatFlags = StringFormatFlags.NoClip
-                    };
-
-                graphics.DrawString(message, _headingFont, _blackBrush, layoutRectangle, format);
+                    })
+                {
+                    graphics.DrawString(message, _headingFont, _blackBrush, layoutRectangle, format);
+                }
             }
         }
 
@@ -541,7 +542,7 @@ namespace SELVEREN.GIS
                     {
                         _radius = (bounds.Height - (Margin*6 + size0.Height + size180.Height + IndicatorLength))/2;
                         var x = bounds.Width/2f;
-                        var y = Margin*3 + _radius + size0.Height;
+                        var y = Margin*3 + _radius + size0.Height + IndicatorLength;
                         _absoluteCompassCenter = new PointF(x, y);
                     }
                     else
