@@ -79,6 +79,8 @@ namespace SELVEREN.GIS.Devices.Commands
         public void UpdateToUnhandledData()
         {
             BinaryData = UnhandledData.ToArray();
+            IsAsciiData = false;
+            AsciiData = null;
             UnhandledData.Clear();
             Handled = false;
             _decodedData = null;
