@@ -153,7 +153,11 @@ namespace SELVEREN.GIS.Devices.Configurations
                 if (SafeParse.TryParseInt32(s, out i))
                     return i;
 
-                var t = (T)GetValueFromString(s);
+                var o = GetValueFromString(s);
+                if (o == null)
+                    return null;
+
+                var t = (T)o;
 
                 return Convert.ToInt32(t);
             }
