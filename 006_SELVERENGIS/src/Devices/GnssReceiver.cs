@@ -165,6 +165,12 @@ namespace SELVEREN.GIS.Devices
                 if (OnDetectionCompleted())
                 {
                     DetectionSuccessful = true;
+                    if (DataProvider != dataProvider)
+                    {
+                        dataProvider.DataReceived += WhenDataReceived;
+                        dataProvider.Error += WhenErrorReceived;
+                        dataProvider.IsEnabledChanged += WhenDataProviderEnabledChanges;
+                    }
                     DataProvider = dataProvider;
                     result = OnDetectionSuccessful();
                 }
@@ -664,6 +670,7 @@ namespace SELVEREN.GIS.Devices
 
                 DataProvider.DataReceived -= WhenDataReceived;
                 DataProvider.Error -= WhenErrorReceived;
+                DataProvider.IsEnabledChanged -= WhenDataProviderEnabledChanges;
 
                 DataProvider = null;
             }
