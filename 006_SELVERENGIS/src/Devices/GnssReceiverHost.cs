@@ -203,6 +203,11 @@ namespace SELVEREN.GIS.Devices
             {
                 _current.Error -= OnReceiverError;
             }
+            var d = _current as GnssReceiver;
+            if (d != null)
+            {
+                d.Dispose();
+            }
             _current = null;
             RaiseCurrentGnssDeviceChanged();
         }
