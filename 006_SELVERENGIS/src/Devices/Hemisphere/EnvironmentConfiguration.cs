@@ -223,6 +223,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 				     modes.Count == OpenSkyModes.Count )
 				{
 					pickList.Select( ReceiverEnvironment.OpenSky );
+					EnvironmentMode = 1;
 					return;
 				}
 			}
