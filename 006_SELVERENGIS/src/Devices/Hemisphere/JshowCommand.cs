@@ -34,7 +34,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
 
         public double GetDouble(int index)
         {
-            return Convert.ToDouble(Data[index]);
+            return Convert.ToDouble(Data[index], CultureInfo.InvariantCulture);
         }
 
         public override string ToString()
