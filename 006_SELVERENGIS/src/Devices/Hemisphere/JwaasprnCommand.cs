@@ -117,6 +117,9 @@ namespace SELVEREN.GIS.Devices.Hemisphere
             var foundClustersArray = foundClusters as SbasCluster[] ?? foundClusters.ToArray();
             int foundClustersCount = foundClustersArray.Count();
 
+            if (fieldIndex == 0)
+                _currentPrnList.Clear();
+
             if (!fieldData.Contains("AUTO"))
                 if (!_currentPrnList.Contains(fieldData))
                         _currentPrnList.Add(fieldData);
