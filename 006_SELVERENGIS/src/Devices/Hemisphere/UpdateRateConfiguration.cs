@@ -310,13 +310,13 @@ namespace SELVEREN.GIS.Devices.Hemisphere
             foreach (var item in ui.AvailableItems)
             {
                 var selectableUpdateRate = (ReceiverUpdateRates)item.Item;
-                rec.TargetUpdateRate = selectableUpdateRate;
                 switch (selectableUpdateRate)
                 {
                     case ReceiverUpdateRates.Zero:
                         if (updateRate <= 0)
                         {
                             ui.SelectedItem = item;
+                            rec.TargetUpdateRate = selectableUpdateRate;
                             return;
                         }
                         break;
@@ -324,6 +324,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
                         if (updateRate <= 1 && updateRate > 0)
                         {
                             ui.SelectedItem= item;
+                            rec.TargetUpdateRate = selectableUpdateRate;
                             return;
                         }
                         break;
@@ -331,6 +332,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
                         if (updateRate <= 2 && updateRate > 1)
                         {
                             ui.SelectedItem= item;
+                            rec.TargetUpdateRate = selectableUpdateRate;
                             return;
                         }
                         break;
@@ -338,6 +340,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
                         if (updateRate <= 5 && updateRate > 2)
                         {
                             ui.SelectedItem = item;
+                            rec.TargetUpdateRate = selectableUpdateRate;
                             return;
                         }
                         break;
@@ -345,6 +348,7 @@ namespace SELVEREN.GIS.Devices.Hemisphere
                         if (updateRate >= 10)
                         {
                             ui.SelectedItem = item;
+                            rec.TargetUpdateRate = selectableUpdateRate;
                             return;
                         }
                         break;
