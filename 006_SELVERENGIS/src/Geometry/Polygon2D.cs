@@ -60,11 +60,11 @@ namespace SELVEREN.GIS.Geometry
             {
                 return false;
             }
-            var ring = Rings.First();
             var x = point.X;
             var y = point.Y;
             var result = false;
             var onBorder = 0;
+            foreach (var ring in Rings)
             for (int i = 0, j = ring.Count - 1; i < ring.Count; j = i++)
             {
                 if (((ring[i].Y > y) != (ring[j].Y > y)))

@@ -70,6 +70,10 @@ namespace SELVEREN.Tests.Part006
             Assert.True(polygon.Contains(new Point2D(10, 5)));
             Assert.True(polygon.Contains(new Point2D(0, 5)));
             Assert.False(new Polygon2D(new Point2D[0]).Contains(new Point2D(0, 0)));
+            var hole = Square(4).Select(p => new Point2D(p.X + 3, p.Y + 3)).ToArray();
+            var holed = new Polygon2D(new System.Collections.Generic.List<System.Collections.Generic.IList<Point2D>> { Square(10), hole });
+            Assert.False(holed.Contains(new Point2D(5, 5)));
+            Assert.True(holed.Contains(new Point2D(1, 1)));
         }
 
         [Fact]
