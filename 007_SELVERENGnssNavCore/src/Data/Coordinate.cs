@@ -411,6 +411,9 @@ namespace SELVEREN.GnssNav.Core.Data
 						{
 
 							case GEOALT:
+								double geoAltValue;
+								if (System.SafeParse.TryParseDouble(simpleData.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out geoAltValue))
+									coordinate.GeoidalAltitude = geoAltValue;
 								break;
 							case TIMESTAMP:
 								DateTime ts;
