@@ -195,7 +195,10 @@ namespace SELVEREN.GnssNav.Core.Data
             if ((!fileExists) || !_stream.CanRead || (_stream.Length <= 0))
             {
                 _rawHeader = CsvHelper.CreateLocalizedCsvHeader();
-                _exporter.WriteHeader(_rawHeader);
+                if (_exporter != null)
+                {
+                    _exporter.WriteHeader(_rawHeader);
+                }
                 _csvHeaders = CsvHelper.DefaultCsvHeader;
 
                 _isReadonly = false;
@@ -314,10 +317,13 @@ namespace SELVEREN.GnssNav.Core.Data
                 _blockingEvent.WaitOne(1000);
             }
 
-            if (_blockingCollection != null)
+            lock (_gate)
             {
-                _blockingCollection.Dispose();
-                _blockingCollection = null;
+                if (_blockingCollection != null)
+                {
+                    _blockingCollection.Dispose();
+                    _blockingCollection = null;
+                }
             }
 
             // The writer is closed before the reader and the stream so that its buffered text is
@@ -375,8 +381,9 @@ namespace SELVEREN.GnssNav.Core.Data
                     var coordinate = _start ?? (_start = this.FirstOrDefault());
                     if (coordinate == null)
                     {
-                        App.Logger.ErrorFormat("Requested first coordinate but file has not been written.  Buffer count {0}", _blockingCollection.Count);
-                        if (_blockingCollection.Count > 0)
+                        var queued = _blockingCollection != null ? _blockingCollection.Count : 0;
+                        App.Logger.ErrorFormat("Requested first coordinate but file has not been written.  Buffer count {0}", queued);
+                        if (queued > 0)
                         {
                             return _blockingCollection.FirstOrDefault();
                         }
@@ -394,7 +401,7 @@ namespace SELVEREN.GnssNav.Core.Data
                 {
                     return null;
                 }
-                return _end ?? (_end = this.Last());
+                return _end ?? (_end = Enumerable.Last(this));
             }
         }
 
@@ -558,7 +565,10 @@ namespace SELVEREN.GnssNav.Core.Data
                                 foreach (GnssPosition item2 in _blockingCollection.GetConsumingEnumerable())
                                 {
                                     var pairs2 = Coordinate.ToCsvData(item2, _csvHeaders);
-                                    _exporter.WriteData(CsvHelper.ToRow(pairs2));
+                                    lock (_gate)
+                                    {
+                                        _exporter.WriteData(CsvHelper.ToRow(pairs2));
+                                    }
                                 }
                             }
                             catch (Exception exc)
@@ -629,11 +639,17 @@ namespace SELVEREN.GnssNav.Core.Data
                     {
                         App.Logger.Warn("Stealing from blocking collection. Coordinates could be out of sync.");
                         var pairs = Coordinate.ToCsvData(item, _csvHeaders);
-                        _exporter.WriteData(CsvHelper.ToRow(pairs));
+                        lock (_gate)
+                        {
+                            _exporter.WriteData(CsvHelper.ToRow(pairs));
+                        }
                     }
                 }
         
-                _writer.Flush();
+                lock (_gate)
+                {
+                    _writer.Flush();
+                }
             }
             else
             {
@@ -659,10 +675,12 @@ namespace SELVEREN.GnssNav.Core.Data
         /// <summary>
         /// Reads rows through its own read-only FileStream opened with FileShare.ReadWrite, so it
         /// works while the track holds the file open for writing. Each row is mapped with the
-        /// default header and line number -1, whatever column mapping the track uses.
+        /// track's column mapping, or the default header when it has none, and line number -1.
         /// </summary>
         internal class Enumerator : IEnumerator<GnssPosition>
         {
+            private readonly IList<CsvHeaders> _csvHeaders;
+
             private readonly IEnumerator<IList<string>> _csvEnumerator;
 
             private readonly EnumerableCsvExtraction _extraction;
@@ -673,6 +691,7 @@ namespace SELVEREN.GnssNav.Core.Data
 
             public Enumerator(CoordinateStream track)
             {
+                _csvHeaders = track._csvHeaders ?? CsvHelper.DefaultCsvHeader;
                 _fstream = new FileStream(track.CoordinateStreamPath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
                 _importStream = new StreamReader(_fstream);
 
@@ -706,7 +725,7 @@ namespace SELVEREN.GnssNav.Core.Data
             {
                 get
                 {
-                    return Coordinate.GetCoordinateFromCsvRow(_csvEnumerator.Current, CsvHelper.DefaultCsvHeader, -1);
+                    return Coordinate.GetCoordinateFromCsvRow(_csvEnumerator.Current, _csvHeaders, -1);
                 }
             }
 

@@ -225,5 +225,21 @@ namespace SELVEREN.Tests.Part007
             Assert.Equal(510, back.End.SeaLevelAltitude);
             back.Close();
         }
+
+        [Fact]
+        public void CoordinateStreamReadsItsEndAfterABoundedRead()
+        {
+            var path = Path.Combine(_dir, "bounded.csv");
+            var stream = new CoordinateStream(path);
+            stream.Open();
+            stream.Add(new GnssPosition(48.1, 11.5, 500));
+            stream.Add(new GnssPosition(48.2, 11.6, 510));
+            stream.Close();
+
+            var back = new CoordinateStream(path);
+            back.Open(FileAccess.Read, 1);
+            Assert.Equal(510, back.End.SeaLevelAltitude);
+            back.Close();
+        }
     }
 }
