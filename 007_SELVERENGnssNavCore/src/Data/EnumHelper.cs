@@ -19,7 +19,7 @@ namespace SELVEREN.GnssNav.Core.Data
             }
 
             //clean the string
-            enumString = enumString.Trim().Replace(" ", string.Empty);
+            enumString = (enumString ?? string.Empty).Trim().Replace(" ", string.Empty);
 
             int i = 0;
             var sb = new StringBuilder();
