@@ -42,9 +42,11 @@ namespace SELVEREN.GnssNav.Core.Data
 					break;
 
 				case NavigationStartPoint.Closest:
+					_iteratorCommand.Dispose();
 					throw new NotSupportedException("Only front or back starting points are supported.");
 
 				default:
+					_iteratorCommand.Dispose();
 					throw new ArgumentOutOfRangeException();
 			}
 
@@ -54,7 +56,8 @@ namespace SELVEREN.GnssNav.Core.Data
 			
 				CurrentWaypoint = startPoint;
 			
-				CurrentWaypointNumber++;
+				if(startPoint != null)
+					CurrentWaypointNumber++;
 		}
 
 		
