@@ -34,7 +34,7 @@ namespace SELVEREN.GnssNav.Core.Data
         public override INavigationProvider GetNavigationProvider(NavigationStartPoint startPoint)
         {
             // With no points there is nothing to navigate to, so callers get null.
-            if (Contents.Length == 0)
+            if (Contents == null || Contents.Length == 0)
             {
                 return null;
             }
@@ -141,6 +141,7 @@ namespace SELVEREN.GnssNav.Core.Data
         public Waypoint[] GetWaypoints()
         {
             if(!Type.HasValue) throw new InvalidOperationException("Proxy must be opened before waypoints can be retreived");
+            if (Contents == null) return new Waypoint[0];
 
             // The caller gets a new array, so replacing its entries leaves Contents unchanged,
             // though the Waypoint objects are the same instances.
