@@ -62,7 +62,7 @@ namespace SELVEREN.GnssNav.Core
 
             Track.TrackIndex = 1;
             Waypoint.WaypointIndex = 1;
-            string fileExt = Path.GetExtension(filepath);
+            string fileExt = Path.GetExtension(filepath).ToLower();
 
             if (fileExt == CSV_EXTENSION)
             {
@@ -218,10 +218,10 @@ namespace SELVEREN.GnssNav.Core
 
         public static GeoFeatureFormat FormatFromExtension(string extension)
         {
-            if (extension.Equals(CSV_EXTENSION)) 
+            if (extension.ToLower().Equals(CSV_EXTENSION)) 
                 return GeoFeatureFormat.Csv;
 
-            if (extension.Equals(KMZ_EXTENSION))
+            if (extension.ToLower().Equals(KMZ_EXTENSION))
                 return GeoFeatureFormat.Kmz;
 
             return GeoFeatureFormat.Kml;

@@ -25,7 +25,7 @@ namespace SELVEREN.GnssNav.Core.Data
         {
             var ext = Path.GetExtension(OriginalFilepath);
 
-            if (ext == ".csv")
+            if (ext.ToLower() == ".csv")
             {
                 try
                 {
