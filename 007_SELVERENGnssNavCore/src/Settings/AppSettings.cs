@@ -196,11 +196,15 @@ namespace SELVEREN.GnssNav.Core.Settings
 		{
 		    if (AppSettingsLoader != null) return AppSettingsLoader();
 
-			if (_loading && _loadingTask != null) {
+			var loadingTask = _loadingTask;
+			if (_loading && loadingTask != null) {
 				App.Logger.Info ("Waiting for app settings to load");
-				if (!_loadingTask.Wait (5000)) App.Logger.Error ("Load settings failed");
-				else if (_settings != null) return _settings;	
+				if (!loadingTask.Wait (5000)) {
+					App.Logger.Error ("Load settings failed");
+					loadingTask.Wait ();
+				}
 			}
+			if (_settings != null) return _settings;
 
 			return LoadSettings ();
 		}
