@@ -86,6 +86,7 @@ namespace SELVEREN.GnssNav.Core.Settings
             _collectionModeTime = null;
             _collectionModeDistance = null;
             _collectionMinDistanceValue = null;
+            _disableSuspend = null;
         }
     }
 }
