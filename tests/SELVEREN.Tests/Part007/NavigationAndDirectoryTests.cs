@@ -24,7 +24,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job8_TrackIsNavigatedFromTheFrontOrTheBack()
+        public void TrackIsNavigatedFromTheFrontOrTheBack()
         {
             var proxy = new TrackProxy(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml), false);
             proxy.Open();
@@ -37,7 +37,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job8_WaypointFileIsNavigatedInFileOrder()
+        public void WaypointFileIsNavigatedInFileOrder()
         {
             var proxy = new WaypointProxy(Core007.Write(_dir, "marks.csv", Core007.WaypointCsv));
             proxy.Open();
@@ -64,7 +64,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job9_FilesOfAFolderAreFoundAndOpenedLazily()
+        public void FilesOfAFolderAreFoundAndOpenedLazily()
         {
             var directory = Scan();
 
@@ -83,7 +83,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job9_AFolderIsExportedToOneCsv()
+        public void AFolderIsExportedToOneCsv()
         {
             var path = Path.Combine(Core007.NewDir(), "all.csv");
             Scan().Export(path);
@@ -99,7 +99,7 @@ namespace SELVEREN.Tests.Part007
         [Theory]
         [InlineData("all.kml")]
         [InlineData("all.kmz")]
-        public void Job9_AFolderIsExportedToOneKmlOrKmz(string name)
+        public void AFolderIsExportedToOneKmlOrKmz(string name)
         {
             var path = Path.Combine(Core007.NewDir(), name);
             Scan().Export(path);
@@ -112,7 +112,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job9_ExtractFeaturesWritesOneFilePerFeature()
+        public void ExtractFeaturesWritesOneFilePerFeature()
         {
             var proxy = new TrackProxy(Core007.Write(_dir, "two.csv", Core007.TwoTrackCsv), false);
             var target = proxy.ExtractFeatures();

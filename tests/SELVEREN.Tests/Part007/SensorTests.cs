@@ -21,7 +21,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job11_SensorIsPolledUntilDisposed()
+        public void SensorIsPolledUntilDisposed()
         {
             var sensor = new CountingSensor(100);
             for (var i = 0; i < 40 && sensor.Reads < 3; i++) Thread.Sleep(50);

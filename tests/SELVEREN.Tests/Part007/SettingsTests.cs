@@ -14,7 +14,7 @@ namespace SELVEREN.Tests.Part007
         private readonly string _dir = Core007.NewDir();
 
         [Fact]
-        public void Job1_SettingsAreSavedAndLoadedBack()
+        public void SettingsAreSavedAndLoadedBack()
         {
             var path = Path.Combine(_dir, "app.json");
             var settings = AppSettings.LoadSettings(path);
@@ -63,7 +63,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job1_EmulatorSettingsRoundTrip()
+        public void EmulatorSettingsRoundTrip()
         {
             var path = Path.Combine(_dir, "emu.json");
             Assert.Null(EmulatorSettings.Deserialize(path));
@@ -88,7 +88,7 @@ namespace SELVEREN.Tests.Part007
         [InlineData(UnitSystem.Imperial, 400, "437.4 yd", 437.4453)]
         [InlineData(UnitSystem.Imperial, 100, "328.1 ft", 328.084)]
         [InlineData(UnitSystem.Imperial, 2000, "1.2 mi", 1.24274)]
-        public void Job2_DistancesFollowTheUnitSystem(UnitSystem units, double meters, string text, double value)
+        public void DistancesFollowTheUnitSystem(UnitSystem units, double meters, string text, double value)
         {
             var old = AppSettings.Default.Units;
             try
@@ -105,7 +105,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job2_PositionsAreFormattedByTheGnssSettings()
+        public void PositionsAreFormattedByTheGnssSettings()
         {
             var gnss = new GnssSettings { PositionStringFormat = PositionFormat.DecimalDegrees, ShowHemisphere = true };
             var text = gnss.GetFormattedPosition(new GnssPosition(48.5, -11.25, 0));

@@ -28,7 +28,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job5_TwoTracksAreImportedFromCsv()
+        public void TwoTracksAreImportedFromCsv()
         {
             var path = Core007.Write(_dir, "two.csv", Core007.TwoTrackCsv);
 
@@ -43,7 +43,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job5_GxTrackIsImportedFromKml()
+        public void GxTrackIsImportedFromKml()
         {
             var track = Open(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml)).Single();
 
@@ -71,7 +71,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job5_QuickOpenUsesTheCache()
+        public void QuickOpenUsesTheCache()
         {
             var path = Core007.Write(_dir, "single" + Guid.NewGuid().ToString("N") + ".csv",
                 string.Join("\n", Core007.TwoTrackCsv.Split('\n').Take(4)) + "\n");
@@ -84,7 +84,7 @@ namespace SELVEREN.Tests.Part007
         [InlineData("back.kml")]
         [InlineData("back.kmz")]
         [InlineData("back.csv")]
-        public void Job6_ExportedTracksReadBackEqual(string name)
+        public void ExportedTracksReadBackEqual(string name)
         {
             var track = Open(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml)).Single();
             var path = Path.Combine(_dir, name);
@@ -98,7 +98,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job6_KmlKeepsTheTrackDetails()
+        public void KmlKeepsTheTrackDetails()
         {
             var track = Open(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml)).Single();
             track.Description = "after work";
@@ -114,7 +114,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job6_TracksAreSavedMovedAndDeleted()
+        public void TracksAreSavedMovedAndDeleted()
         {
             var track = Open(Core007.Write(_dir, "walk.kml", Core007.GxTrackKml)).Single();
             track.Name = null;
@@ -151,7 +151,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job6_SaveGoesToTheTracksFolder()
+        public void SaveGoesToTheTracksFolder()
         {
             var track = Open(Core007.Write(_dir, "Part007 walk.kml", Core007.GxTrackKml)).Single();
             track.Name = "Part007 walk";
@@ -168,7 +168,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job7_PositionsAndStatisticsAreStoredPerTrack()
+        public void PositionsAndStatisticsAreStoredPerTrack()
         {
             var path = Path.Combine(_dir, "rec.sqlite");
             IPositionStream stream;
@@ -208,7 +208,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job7_CoordinateStreamKeepsPositionsInCsv()
+        public void CoordinateStreamKeepsPositionsInCsv()
         {
             var path = Path.Combine(_dir, "stream.csv");
             var stream = new CoordinateStream(path);

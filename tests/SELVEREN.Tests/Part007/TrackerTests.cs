@@ -108,7 +108,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job10_TrackIsRecordedFromALiveReceiver()
+        public void TrackIsRecordedFromALiveReceiver()
         {
             // Epoch 2 stands where epoch 1 stood and epoch 4 has a PDOP of 9; the file loops.
             var north = new[] { 0, 1, 1, 2, 3, 4 };

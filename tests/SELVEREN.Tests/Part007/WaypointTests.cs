@@ -15,7 +15,7 @@ namespace SELVEREN.Tests.Part007
         private readonly string _dir = Core007.NewDir();
 
         [Fact]
-        public void Job3_WaypointsAreImportedFromCsv()
+        public void WaypointsAreImportedFromCsv()
         {
             var waypoints = Waypoint.FromFile(Core007.Write(_dir, "marks.csv", Core007.WaypointCsv));
 
@@ -38,7 +38,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job3_WaypointsAreImportedFromKml()
+        public void WaypointsAreImportedFromKml()
         {
             var path = Core007.Write(_dir, "marks.kml", Core007.WaypointKml);
 
@@ -79,7 +79,7 @@ namespace SELVEREN.Tests.Part007
         [InlineData("out.kml")]
         [InlineData("out.kmz")]
         [InlineData("out.csv")]
-        public void Job4_ExportedWaypointsReadBackEqual(string name)
+        public void ExportedWaypointsReadBackEqual(string name)
         {
             var sample = Sample();
             var path = Path.Combine(_dir, name);
@@ -99,7 +99,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job4_LineBreakInTheLastCsvColumnReadsBack()
+        public void LineBreakInTheLastCsvColumnReadsBack()
         {
             var path = Path.Combine(_dir, "notes.csv");
             Waypoint.ToCsv(path, false, new[] { new Waypoint("Hut", new GnssPosition(1, 2, 3)) { Note = "line one\nline two" }, new Waypoint("Peak", new GnssPosition(4, 5, 6)) });
@@ -111,14 +111,14 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job4_WaypointIdsAreDistinctInOneFile()
+        public void WaypointIdsAreDistinctInOneFile()
         {
             var kml = Waypoint.ToKml(Sample());
             Assert.Equal(2, kml.Split(new[] { "id=\"jsWaypoint" }, System.StringSplitOptions.None).Skip(1).Select(s => s.Substring(0, s.IndexOf('"'))).Distinct().Count());
         }
 
         [Fact]
-        public void Job4_UnnamedWaypointsArePrefixedAndCounted()
+        public void UnnamedWaypointsArePrefixedAndCounted()
         {
             var settings = AppSettings.Default.WaypointSettings;
             var n = settings.IncrementCurrentValue;
@@ -133,7 +133,7 @@ namespace SELVEREN.Tests.Part007
         }
 
         [Fact]
-        public void Job4_SaveGoesToTheWaypointsFolder()
+        public void SaveGoesToTheWaypointsFolder()
         {
             var waypoint = new Waypoint("Part007 mark", new GnssPosition(1, 2, 3)) { Description = "d", Note = "n" };
             var path = waypoint.Save(GeoFeatureFormat.Csv);
