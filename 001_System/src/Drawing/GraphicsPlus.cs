@@ -184,7 +184,6 @@ namespace System.Drawing
 		{
 			ThrowIfStatusError(NativeMethods.GdipRotateWorldTransform(_graphicsHandle, angle, matrixOrder), "Unable to rotate transform.");
 			_transform = null;
-		
 		}
 		protected override void Dispose(bool disposing)
 		{
