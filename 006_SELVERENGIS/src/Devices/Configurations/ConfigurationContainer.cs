@@ -81,7 +81,7 @@ namespace SELVEREN.GIS.Devices.Configurations
             {
                 var existing = _configurations.Keys.FirstOrDefault(config => config.Key == configuration.Key);
                 _logger.WarnFormatted("Configuration {0} already existed in the container previously.  Removing previous {1} and re-adding {0}.", configuration, existing);
-                RemoveConfiguration(configuration, _groups.First(pair => pair.Value == _configurations[configuration]).Key);
+                RemoveConfiguration(configuration, _configurations[configuration].GroupKey);
             }
 
             var group = _groups[groupKey];
