@@ -224,22 +224,11 @@ namespace SELVEREN.Tests.Part007
             Assert.Equal(new[] { 48.1, 48.2 }, back.Select(p => p.Latitude));
             Assert.Equal(510, back.End.SeaLevelAltitude);
             back.Close();
-        }
 
-        [Fact]
-        public void CoordinateStreamReadsItsEndAfterABoundedRead()
-        {
-            var path = Path.Combine(_dir, "bounded.csv");
-            var stream = new CoordinateStream(path);
-            stream.Open();
-            stream.Add(new GnssPosition(48.1, 11.5, 500));
-            stream.Add(new GnssPosition(48.2, 11.6, 510));
-            stream.Close();
-
-            var back = new CoordinateStream(path);
-            back.Open(FileAccess.Read, 1);
-            Assert.Equal(510, back.End.SeaLevelAltitude);
-            back.Close();
+            var bounded = new CoordinateStream(path);
+            bounded.Open(FileAccess.Read, 1);
+            Assert.Equal(510, bounded.End.SeaLevelAltitude);
+            bounded.Close();
         }
     }
 }
