@@ -55,7 +55,7 @@ namespace System.Drawing
 				_referenceCount--;
 				if (_referenceCount == 0 && _token != IntPtr.Zero)
 				{
-					NativeMethods.GdiplusShutdown(ref _token);
+					NativeMethods.GdiplusShutdown(_token);
 					_token = IntPtr.Zero;
 				}
 			}

@@ -268,7 +268,7 @@ namespace SELVEREN.CFX
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern void GdiplusShutdown(
-      ref IntPtr token);
+      IntPtr token);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipCreatePen1(
@@ -336,8 +336,8 @@ namespace SELVEREN.CFX
       IntPtr graphics,
       IntPtr pen,
       int x1,
-      int x2,
       int y1,
+      int x2,
       int y2);
     
     [DllImport("gdiplus.dll", SetLastError = true)]
@@ -429,8 +429,7 @@ namespace SELVEREN.CFX
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipCreateFont(
-      [MarshalAs(UnmanagedType.LPWStr)]
-      string fontFamily,
+      IntPtr fontFamily,
       float emSize,
       FontStyle style,
       GraphicsUnitPlus unit,
@@ -443,8 +442,8 @@ namespace SELVEREN.CFX
       string format,
       int length,
       IntPtr font,
-      RectangleF layoutRectangle,
-      StringFormat stringFormat,
+      ref RectangleF layoutRectangle,
+      IntPtr stringFormat,
       IntPtr brush);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
@@ -573,7 +572,7 @@ namespace SELVEREN.CFX
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipGraphicsClear(
       IntPtr graphics,
-      Color color);
+      int color);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipGetImageGraphicsContext(
