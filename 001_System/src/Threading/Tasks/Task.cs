@@ -397,8 +397,9 @@ namespace System.Threading.Tasks
 				if (orig != 0)
 					return; // Work was already completed
 
-				if (_handle != null)
-					_handle.Set();
+				lock (_handleLock)
+					if (_handle != null)
+						_handle.Set();
 
 				if (Parent != null)
 					Parent.TryCompleteTask();
