@@ -39,6 +39,8 @@ namespace SELVEREN.Tests.Part001
             Enumerable.Range(1, 3).AsParallel().ForAll(stack.Push);
             Assert.Equal(new[] { 1, 2, 3 }, stack.OrderBy(i => i));
             stack.Push(4);
+            Assert.Equal(stack.ToArray(), stack);
+            Assert.Equal(4, stack.First());
             Assert.Equal(4, new lib::System.Collections.Concurrent.BlockingCollection<int>(stack).Take());
             Assert.Equal(3, stack.Count);
 
@@ -72,6 +74,8 @@ namespace SELVEREN.Tests.Part001
             queue.CompleteAdding();
             Assert.Throws<System.InvalidOperationException>(() => queue.Add(3));
             Assert.Empty(queue.GetConsumingEnumerable());
+            Assert.Throws<System.InvalidOperationException>(() => queue.Take());
+            Assert.False(queue.TryTake(out none, -1));
         }
 
         [Fact]

@@ -267,6 +267,8 @@ namespace System.Collections.Concurrent
             while (!_collection.TryTake(out item))
             {
                 ThrowIfDisposed();
+                if (IsCompleteAddingAndEmpty())
+                    throw new InvalidOperationException("The collection is empty and has been marked as complete with regards to additions.");
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
             }
 
@@ -288,6 +290,8 @@ namespace System.Collections.Concurrent
             while (!cancellationToken.IsCancellationRequested && !_collection.TryTake(out item))
             {
                 ThrowIfDisposed();
+                if (IsCompleteAddingAndEmpty())
+                    throw new InvalidOperationException("The collection is empty and has been marked as complete with regards to additions.");
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
             }
 
@@ -489,6 +493,8 @@ namespace System.Collections.Concurrent
             while (!(taken = _collection.TryTake(out item)) && (spun < timeout || timeout == Timeout.Infinite))
             {
                 ThrowIfDisposed();
+                if (IsCompleteAddingAndEmpty())
+                    break;
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
                 spun += 20;
             }
@@ -534,6 +540,8 @@ namespace System.Collections.Concurrent
             while (!cancellationToken.IsCancellationRequested && !(taken = _collection.TryTake(out item)) && (spun < timeout || timeout == Timeout.Infinite))
             {
                 ThrowIfDisposed();
+                if (IsCompleteAddingAndEmpty())
+                    break;
                 Spins.SpinWait(Thread.CurrentThread, Spins.FromTime(20));
                 spun += 20;
             }
@@ -605,6 +613,12 @@ namespace System.Collections.Concurrent
             var originalCompleteAdding = Interlocked.CompareExchange(ref _completeAdding, 1, 1);
             if (originalCompleteAdding == 1)
                 throw new InvalidOperationException("The collection has been marked as complete with regards to additions.");
+        }
+
+        private bool IsCompleteAddingAndEmpty()
+        {
+            // Read after the flag, an empty count stays empty: no item can be added any more.
+            return Interlocked.CompareExchange(ref _completeAdding, 1, 1) == 1 && _collection.Count == 0;
         }
 
         private void ThrowIfDisposed()

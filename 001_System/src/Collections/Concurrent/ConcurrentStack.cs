@@ -79,10 +79,9 @@ namespace System.Collections.Concurrent
             IEnumerator<T> result;
             lock (SyncRoot) 
             {
-                // Copying a Stack<T> into a new Stack<T> pushes its items top-first, so the
-                // snapshot yields them bottom-first: after pushing 1, 2 and 3, the enumerator
-                // returns 1, 2, 3.
-                var enumerable = new Stack<T>(_stack);
+                // The snapshot keeps the stack's own top-first order, as ToArray and CopyTo do:
+                // after pushing 1, 2 and 3, the enumerator returns 3, 2, 1.
+                var enumerable = new List<T>(_stack);
                 result = enumerable.GetEnumerator();
             }
             return result;
