@@ -461,8 +461,10 @@ namespace SELVEREN.GIS.Nmea
                 // The data is split on commas, so empty fields keep their positions as empty
                 // strings, e.g. "a,,b" gives three entries.
                 parsed.ParseData(data.Split(','));
+                // A known code asked for as GenericNmeaString builds a subclass that is not one,
+                // so the cast gives null and the parse fails.
                 parsedString = parsed as T;
-                return true;
+                return parsedString != null;
             }
             catch
             {

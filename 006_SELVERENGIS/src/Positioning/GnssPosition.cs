@@ -170,11 +170,6 @@ namespace SELVEREN.GIS.Positioning
                 hashCode = (hashCode * 397) ^ Latitude.GetHashCode();
                 hashCode = (hashCode * 397) ^ Speed.GetHashCode();
                 hashCode = (hashCode * 397) ^ TimeStamp.GetHashCode();
-                hashCode = (hashCode * 397) ^ (int)FixType;
-                hashCode = (hashCode * 397) ^ (int)FixQuality;
-                hashCode = (hashCode * 397) ^ SatellitesInFix;
-                hashCode = (hashCode * 397) ^ (Accuracy != null ? Accuracy.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ TrueHeading.GetHashCode();
                 return hashCode;
             }
         }

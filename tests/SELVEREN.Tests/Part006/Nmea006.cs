@@ -117,6 +117,8 @@ namespace SELVEREN.Tests.Part006
             // A sentence of another kind than asked for, and data that does not fit its count.
             Assert.False(NmeaString.TryParseString(Gga, out NmeaStringGll gll));
             Assert.Null(gll);
+            Assert.False(NmeaString.TryParseString(Gga, out GenericNmeaString known));
+            Assert.Null(known);
             Assert.False(NmeaString.TryParseString(Sentence("GPRRE,03,05,0.5,1.5,2.8"), out NmeaString rre));
             Assert.Null(rre);
 

@@ -58,6 +58,16 @@ namespace SELVEREN.Tests.Part006
         }
 
         [Fact]
+        public void PositionsAtOnePlaceAndTimeAreOneKey()
+        {
+            var other = At(48.1, 11.5);
+            other.SatellitesInFix = 7;
+            other.FixQuality = FixQuality.RTK;
+            Assert.Equal(At(48.1, 11.5), other);
+            Assert.Single(new HashSet<GnssPosition> { At(48.1, 11.5), other });
+        }
+
+        [Fact]
         public void AveragesPositions()
         {
             GnssPosition Fix(double lat, FixQuality quality, double heading) => new GnssPosition(lat, 20, 100)
