@@ -191,11 +191,16 @@ namespace SELVEREN.GnssNav.Core.Data
             }
 
             // A new, unreadable or empty file gets a fresh localized header and the default column
-            // mapping and starts writable; the empty cache then counts as the complete track.
+            // mapping and starts writable; the empty cache then counts as the complete track. A
+            // write-only handle on a file with rows appends after them and writes no header.
             if ((!fileExists) || !_stream.CanRead || (_stream.Length <= 0))
             {
                 _rawHeader = CsvHelper.CreateLocalizedCsvHeader();
-                if (_exporter != null)
+                if (_exporter != null && _stream.Length > 0)
+                {
+                    _stream.Seek(0, SeekOrigin.End);
+                }
+                else if (_exporter != null)
                 {
                     _exporter.WriteHeader(_rawHeader);
                 }

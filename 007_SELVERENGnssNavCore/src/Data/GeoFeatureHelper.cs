@@ -82,7 +82,7 @@ namespace SELVEREN.GnssNav.Core.Data
 
         public string Save(bool overwrite)
         {
-            Save();
+            Save(CreateFilepath(), overwrite);
             return _feature.Filepath;
         }
         
@@ -206,6 +206,9 @@ namespace SELVEREN.GnssNav.Core.Data
         {
             if (string.IsNullOrEmpty(filepath)) throw new IOException("Filepath cannot be null or empty");
 
+            if (!_feature.CanBeSaved())
+                throw new IOException("Feature is in invalid state (no points collected) and cannot be saved");
+
             if (File.Exists(filepath))
             {
                 if (overwrite)
@@ -217,9 +220,6 @@ namespace SELVEREN.GnssNav.Core.Data
                     throw new IOException(string.Format("File already exists {0}", filepath));
                 }
             }
-
-            if (!_feature.CanBeSaved())
-                throw new IOException("Feature is in invalid state (no points collected) and cannot be saved");
 
             var dir = Path.GetDirectoryName(filepath);
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);

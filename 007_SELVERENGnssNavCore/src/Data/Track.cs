@@ -1069,7 +1069,7 @@ namespace SELVEREN.GnssNav.Core.Data
                     else
                     {
                         // If we can't calculate the e's we'll default them to 30                                            
-                        statistics.SumSqEhe += 30; // Assume terrible accuracy in open terrain
+                        statistics.SumSqEhe += Math.Pow(30, 2); // Assume terrible accuracy in open terrain
                         statistics.StDevN++;
                     }                    
                 }

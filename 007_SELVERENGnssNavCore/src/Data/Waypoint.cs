@@ -1129,6 +1129,7 @@ namespace SELVEREN.GnssNav.Core.Data
             // File.Move takes the file as it is on disk; changes held only in this instance are
             // not written in this branch.
             File.Move(oldpath, newFilepath);
+            Filepath = newFilepath;
         }
         public string CreateFilepath(string directoryPath)
         {
@@ -1225,7 +1226,6 @@ namespace SELVEREN.GnssNav.Core.Data
                 // Each field is folded in by multiplying the running value by 397 and xoring in
                 // the field's hash, with null strings adding 0.
                 hashCode = (hashCode*397) ^ (Name != null ? Name.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (Filepath != null ? Filepath.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ SatellitesInFix.GetHashCode();
                 hashCode = (hashCode*397) ^ (Note != null ? Note.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (Description != null ? Description.GetHashCode() : 0);

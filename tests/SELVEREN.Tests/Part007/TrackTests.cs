@@ -193,6 +193,11 @@ namespace SELVEREN.Tests.Part007
             Assert.InRange(track.Distance.Meters, 33.0, 33.6);
             var uere = AppSettings.Default.GnssSettings.GnssUereSettings[FixQuality.GPS].UERE;
             Assert.Equal(uere * AppSettings.Default.GnssSettings.GnssEpeSigma[FixQuality.GPS], track.StdDevEHE, 6);
+            // A fix whose errors the settings cannot estimate counts as 30 m.
+            var rtk = new GnssPosition(48.1, 11.5, 500) { FixQuality = FixQuality.RTK, Accuracy = new GnssPositionAccuracy(1.0, 1.5, 2.0) };
+            var statistics = new Track.TrackStatistics(rtk);
+            Track.AddCoordToStatistics(statistics, rtk);
+            Assert.Equal(30, statistics.StdDevEhe, 6);
             track.Close();
 
             Assert.False(Track.PositionStreamProvider.CreateStream(path, out stream));
@@ -229,6 +234,15 @@ namespace SELVEREN.Tests.Part007
             bounded.Open(FileAccess.Read, 1);
             Assert.Equal(510, bounded.End.SeaLevelAltitude);
             bounded.Close();
+
+            var append = new CoordinateStream(path);
+            append.Open(FileAccess.Write);
+            append.Add(new GnssPosition(48.3, 11.7, 520));
+            append.Close();
+            back = new CoordinateStream(path);
+            back.Open(FileAccess.Read);
+            Assert.Equal(new[] { 48.1, 48.2, 48.3 }, back.Select(p => p.Latitude));
+            back.Close();
         }
     }
 }

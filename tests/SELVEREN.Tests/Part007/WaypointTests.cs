@@ -94,6 +94,7 @@ namespace SELVEREN.Tests.Part007
 
             var expected = name.EndsWith(".kmz") ? sample.Take(1).ToArray() : sample;
             Assert.Equal(expected, back);
+            Assert.Equal(expected.Select(w => w.GetHashCode()), back.Select(w => w.GetHashCode()));
             Assert.Equal("3.5", back[0].GetCustomData("Depth"));
             Assert.Equal("wooden", back[0].Description);
         }
@@ -130,6 +131,18 @@ namespace SELVEREN.Tests.Part007
             var next = new Waypoint(new GnssPosition(1, 2, 3)).CreateFilepath(_dir, false, GeoFeatureFormat.Kml);
             Assert.Equal(Path.Combine(_dir, settings.Prefix + " " + (n + settings.IncrementStepSize) + ".kml"), next);
             Assert.Throws<IOException>(() => first.Save(path, false));
+            Assert.Throws<IOException>(() => first.Save(false));
+
+            var moved = Path.Combine(_dir, "moved.kml");
+            first.Move(moved);
+            Assert.Equal(moved, first.Filepath);
+            Assert.True(first.Delete());
+            Assert.False(File.Exists(moved));
+
+            // A waypoint with no points is refused before an existing file is replaced.
+            File.WriteAllText(path, "kept");
+            Assert.Throws<IOException>(() => new Waypoint().Save(path, true));
+            Assert.Equal("kept", File.ReadAllText(path));
         }
 
         [Fact]
