@@ -196,13 +196,12 @@ namespace SELVEREN.GnssNav.Core.Data
             if ((!fileExists) || !_stream.CanRead || (_stream.Length <= 0))
             {
                 _rawHeader = CsvHelper.CreateLocalizedCsvHeader();
-                if (_exporter != null && _stream.Length > 0)
+                if (_exporter != null)
                 {
-                    _stream.Seek(0, SeekOrigin.End);
-                }
-                else if (_exporter != null)
-                {
-                    _exporter.WriteHeader(_rawHeader);
+                    if (_stream.Length > 0)
+                        _stream.Seek(0, SeekOrigin.End);
+                    else
+                        _exporter.WriteHeader(_rawHeader);
                 }
                 _csvHeaders = CsvHelper.DefaultCsvHeader;
 
