@@ -126,7 +126,7 @@ namespace SELVEREN.Common
     internal static class NativeMethods
 	{
         [DllImport("kernel32.dll", EntryPoint = "GetVolumeInformation")]
-        internal static extern Int64 GetVolumeInformation(
+        internal static extern bool GetVolumeInformation(
            String pathName,
            System.Text.StringBuilder volumeNameBuffer,
            UInt32 volumeNameSize,

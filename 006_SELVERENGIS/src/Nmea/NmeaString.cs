@@ -390,10 +390,17 @@ namespace SELVEREN.GIS.Nmea
         /// </returns>
         public static bool TryParseString<T>(string nmeaString, out T parsedString) where T : NmeaString
         {
-            // Framing is split before anything is guarded. Null, a string under ten characters or
-            // a checksum that is not hex throws out of this method rather than returning false;
-            // only ParseData failures are caught below.
-            Tuple<string, string, string, int> components = GetStringComponents(nmeaString);
+            // Null, a string under ten characters or a checksum that is not hex fails the parse.
+            Tuple<string, string, string, int> components;
+            try
+            {
+                components = GetStringComponents(nmeaString);
+            }
+            catch
+            {
+                parsedString = null;
+                return false;
+            }
             string talker = components.Item1;
             string message = components.Item2;
             string data = components.Item3;

@@ -984,9 +984,7 @@ namespace SELVEREN.GnssNav.Core.Data
         /// </returns>
         object ICloneable.Clone()
         {
-            // MemberwiseClone makes a shallow copy: the copy shares the custom data dictionary and
-            // the feature helper object with this instance.
-            return MemberwiseClone();
+            return Clone();
         }
 
         /// <summary>
@@ -1306,9 +1304,9 @@ namespace SELVEREN.GnssNav.Core.Data
         /// <returns></returns>
         public Waypoint Clone()
         {
-            // Shallow copy, like the ICloneable version: custom data and the feature helper are
-            // shared with the original.
-            return (Waypoint) MemberwiseClone();
+            // The copy constructor gives the clone its own custom data and a feature helper bound
+            // to the clone, so saving or editing the clone leaves the original alone.
+            return new Waypoint(this);
         }
 
         public void ToCsv(string filepath, bool overwrite)

@@ -76,6 +76,29 @@ namespace SELVEREN.Tests.Part001
             Assert.Empty(queue.GetConsumingEnumerable());
             Assert.Throws<System.InvalidOperationException>(() => queue.Take());
             Assert.False(queue.TryTake(out none, -1));
+
+            // The last item and the completion arrive between a failed take and the check after it.
+            var late = new LastItemQueue();
+            late.Owner = new lib::System.Collections.Concurrent.BlockingCollection<int>(late);
+            Assert.Equal(new[] { 7 }, late.Owner.GetConsumingEnumerable());
+        }
+
+        private sealed class LastItemQueue : ConcurrentQueue<int>, IProducerConsumerCollection<int>
+        {
+            public lib::System.Collections.Concurrent.BlockingCollection<int> Owner;
+            private bool _added;
+
+            bool IProducerConsumerCollection<int>.TryTake(out int item)
+            {
+                if (TryDequeue(out item)) return true;
+                if (!_added)
+                {
+                    _added = true;
+                    Owner.Add(7);
+                    Owner.CompleteAdding();
+                }
+                return false;
+            }
         }
 
         [Fact]

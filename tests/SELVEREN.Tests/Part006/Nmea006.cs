@@ -111,7 +111,9 @@ namespace SELVEREN.Tests.Part006
         {
             Assert.False(NmeaString.HasValidChecksum(Gga.Replace("*47", "*48")));
             Assert.Throws<ArgumentException>(() => NmeaString.HasValidChecksum(Gga.Replace("*47", "*4Z")));
-            Assert.Throws<ArgumentException>(() => NmeaString.TryParseString(Gga.Replace("*47", "*4Z"), out NmeaString _));
+            Assert.False(NmeaString.TryParseString(Gga.Replace("*47", "*4Z"), out NmeaString _));
+            Assert.False(NmeaString.TryParseString("$GP", out NmeaString _));
+            Assert.False(NmeaString.TryParseString(null, out NmeaString _));
             Assert.False(NmeaString.IsNmeaString(Gga.Substring(1)));
 
             // A sentence of another kind than asked for, and data that does not fit its count.

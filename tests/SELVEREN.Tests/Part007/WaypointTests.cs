@@ -143,6 +143,15 @@ namespace SELVEREN.Tests.Part007
             File.WriteAllText(path, "kept");
             Assert.Throws<IOException>(() => new Waypoint().Save(path, true));
             Assert.Equal("kept", File.ReadAllText(path));
+
+            // A clone saves and edits itself, not the waypoint it was made from.
+            var dock = Sample()[0];
+            var copy = dock.Clone();
+            copy.Name = "Copy";
+            copy.AddCustomData("Colour", "red");
+            copy.Save(path, true);
+            Assert.Equal("Copy", Waypoint.FromFile(path).Single().Name);
+            Assert.Null(dock.GetCustomData("Colour"));
         }
 
         [Fact]

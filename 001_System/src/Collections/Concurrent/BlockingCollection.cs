@@ -223,7 +223,7 @@ namespace System.Collections.Concurrent
                 {
                     if (!_collection.TryTake(out var item))
                     {
-                        if (_completeAdding == 1) break;
+                        if (IsCompleteAddingAndEmpty()) break;
 
                         WaitHandleEx.WaitAny(waitEvents);
                         ThrowIfDisposed();

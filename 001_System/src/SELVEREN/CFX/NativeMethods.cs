@@ -124,7 +124,7 @@ namespace SELVEREN.CFX
     internal static extern uint GetSystemPowerState(StringBuilder pBuffer, uint Length, out uint pFlags);
 
     [DllImport("kernel32.dll")]
-    internal static extern long GetVolumeInformation(
+    internal static extern bool GetVolumeInformation(
                         string pathName,    // address of root directory of the file system
                         StringBuilder volumeNameBuffer,   // address of name of the volume
                         uint volumeNameSize,   // length of lpVolumeNameBuffer
@@ -470,14 +470,14 @@ namespace SELVEREN.CFX
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipCreateMatrix3(
-      RectangleF rect,
-      RectangleF dstplg,
+      ref RectangleF rect,
+      PointF[] dstplg,
       out IntPtr matrix);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipCreateMatrix3I(
-      Rectangle rect,
-      Rectangle dstplg,
+      ref Rectangle rect,
+      Point[] dstplg,
       out IntPtr matrix);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
@@ -592,14 +592,14 @@ namespace SELVEREN.CFX
       int srcwidth,
       int srcheight,
       GraphicsUnit srcUnit,
-      ImageAttributes imageAttributes,
+      IntPtr imageAttributes,
       IntPtr callback,
       IntPtr callbackData);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipGetClip(
       IntPtr graphics,
-      out Region rect);
+      IntPtr region);
 
     [DllImport("gdiplus.dll", SetLastError = true)]
     internal static extern GraphicsStatus GdipGetClipBoundsI(
